@@ -188,7 +188,7 @@ namespace TALDAREN.Socket.Core
             try
             {
                 // Dispose assumes a connect attempt has already created _state.
-                if (_state.WorkSocket.Connected)
+                if (_state?.WorkSocket != null && _state.WorkSocket.Connected)
                 {
                     _state.WorkSocket.Shutdown(SocketShutdown.Both);
                     _state.IsRecvThreadAlive = false;

@@ -197,7 +197,7 @@ namespace TALDAREN.Socket.Core
                 // 发送接收到的连接请求前缀标识，并附带服务器分配给客户端的id值（类似将自己的给的身份证复印件返回）
                 CommunicateProtocol cProtocol = new CommunicateProtocol();
 
-                byte[] vData = cProtocol.GenerateClientSourceIDCommand(_id);
+                byte[] vData = cProtocol.GenerateClientSourceIDCommand(iState.SourceID);
 
                 workSocket.BeginSend(vData, 0, vData.Length, SocketFlags.None, new AsyncCallback(AsyncSendIDCallBack), iState);
 
