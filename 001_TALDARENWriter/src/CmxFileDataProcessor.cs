@@ -207,7 +207,7 @@ namespace TALDAREN.Writer
             {
                 _rollingCodeData.Enable = true;
                 _rollingCodeData.Length = (int)_allDatas[33];
-                _rollingCodeData.Step = (int)_allDatas[35];
+                _rollingCodeData.Step = (byte)_allDatas[35];
 
                 int i = 0;
                 _rollingCodeData.Address.Clear();

@@ -1,4 +1,3 @@
-using Be.Windows.Forms;
 using TALDAREN.USBHid.Core;
 using System;
 using System.ComponentModel;

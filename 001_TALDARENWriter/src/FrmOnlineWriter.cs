@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using TALDAREN.Forms;
 using TALDAREN.USBHid.Core;
 using TALDAREN.Writer.DelegateSet;
-using TALDAREN.Writer.WriterCommand;
 
 namespace TALDAREN.Writer
 {

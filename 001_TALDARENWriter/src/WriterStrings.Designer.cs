@@ -479,5 +479,95 @@ namespace TALDAREN.Writer {
                 return ResourceManager.GetString("WriteMethod2", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 正在升级字库....
+        /// </summary>
+        internal static string FontUpgrade {
+            get {
+                return ResourceManager.GetString("FontUpgrade", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 设备未连接！.
+        /// </summary>
+        internal static string NotConnected {
+            get {
+                return ResourceManager.GetString("NotConnected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 字库升级失败！.
+        /// </summary>
+        internal static string OuputFontUpgradeFail {
+            get {
+                return ResourceManager.GetString("OuputFontUpgradeFail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 字库升级成功！.
+        /// </summary>
+        internal static string OuputFontUpgradeSuccess {
+            get {
+                return ResourceManager.GetString("OuputFontUpgradeSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 正在升级程序....
+        /// </summary>
+        internal static string ProgramUpgrade {
+            get {
+                return ResourceManager.GetString("ProgramUpgrade", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 程序升级失败！.
+        /// </summary>
+        internal static string ProgramUpgradeError {
+            get {
+                return ResourceManager.GetString("ProgramUpgradeError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 程序升级成功！.
+        /// </summary>
+        internal static string ProgramUpgradeSucceeded {
+            get {
+                return ResourceManager.GetString("ProgramUpgradeSucceeded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 程序校验失败！.
+        /// </summary>
+        internal static string ProgramVerificationError {
+            get {
+                return ResourceManager.GetString("ProgramVerificationError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 升级错误.
+        /// </summary>
+        internal static string UpgradeError {
+            get {
+                return ResourceManager.GetString("UpgradeError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 校验错误.
+        /// </summary>
+        internal static string VerificationError {
+            get {
+                return ResourceManager.GetString("VerificationError", resourceCulture);
+            }
+        }
     }
 }

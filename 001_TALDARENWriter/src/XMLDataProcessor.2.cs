@@ -125,7 +125,8 @@ namespace TALDAREN.Writer
         /// <summary>
         /// ARM核
         /// </summary>
-        ARM = 3
+        ARM = 3,
+        EE77 = 4, EPS = 5, FCCN = 6, M05_TALDAREN51F5420ES0 = 7, M3A1206 = 8, PIC = 9, TALDAREN89 = 10, TYPE_HC88 = 11
     }
 
     /// <summary>

@@ -157,7 +157,7 @@ namespace WriterPro
                 {
                     WindowType type = GetWindowType(node.Attributes["name"].Value);
 
-                    if (node.Attributes["isshow"].Value == "1" && type != WindowType.Windos_Max)
+                    if (node.Attributes["isshow"].Value == "1" && type != WindowType.UnknownWindow)
                     {
                         Global.ShowWinTypeList.Add(type);
                     }
@@ -170,17 +170,17 @@ namespace WriterPro
             switch (winName)
             {
                 case "TALDARENWindow":
-                    return WindowType.TALDAREN_WINDOW;
+                    return WindowType.TALDARENCoreWindow;
                 case "MCU51Window":
-                    return WindowType.MCU51Window;
+                    return WindowType.Mcu51Window;
                 case "ARMWindow":
-                    return WindowType.ARMWindow;
+                    return WindowType.ARMCoreWindow;
                 case "RemoteControlWindow":
                     return WindowType.RemoteControlWindow;
                 case "UpgradeWindow":
                     return WindowType.UpgradeWindow;
                 default://非法的窗体类型，不需要加载
-                    return WindowType.Windos_Max;
+                    return WindowType.UnknownWindow;
             }
         }
     }

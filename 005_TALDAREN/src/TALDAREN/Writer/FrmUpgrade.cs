@@ -811,7 +811,7 @@ namespace TALDAREN.Writer
             {
                 return;
             }
-            CommandReadVersionInfo cmd = new CommandReadVersionInfo();
+            UsbCommunicate.CommandReadVersionInfo cmd = new UsbCommunicate.CommandReadVersionInfo();
             if (!cmd.ExecuteCommand())
             {
                 return;
@@ -882,7 +882,7 @@ namespace TALDAREN.Writer
             {
                 return;
             }
-            CommandReadVersionInfo cmd = new CommandReadVersionInfo();
+            UsbCommunicate.CommandReadVersionInfo cmd = new UsbCommunicate.CommandReadVersionInfo();
             if (!cmd.ExecuteCommand())
             {
                 return;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TALDAREN.USBHid.Core;
 using TALDAREN.Writer.WaferBinData;
-using TALDAREN.Writer.Policy;
 
 namespace TALDAREN.Writer.UsbCommunicate
 {

@@ -1,7 +1,6 @@
 using System;
 using TALDAREN.USBHid.Core;
 using TALDAREN.Writer.WaferBinData;
-using TALDAREN.Writer.Policy;
 
 namespace TALDAREN.Writer.UsbCommunicate
 {

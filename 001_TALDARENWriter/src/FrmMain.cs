@@ -1,0 +1,119 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using TALDAREN.Writer.DelegateSet;
+
+namespace TALDAREN.Writer
+{
+    /// <summary>
+    /// 主窗体：启动画面、烧录器类型选择，每个 Global.ShowWinTypeList 窗体一个标签页
+    /// </summary>
+    public class FrmMain : Form
+    {
+        /// <summary>
+        /// FrmChipDataEditor 中配置编辑页(tpCfgEditor)的索引
+        /// </summary>
+        public const int CONFIG_EDITOR_TABPAGE_INDEX = 4;
+        public const string CONFIG_FILE = @".\data\config.xml";
+
+        private TabControl tcMain = new TabControl { Dock = DockStyle.Fill };
+        private ToolStripProgressBar pbProgress = new ToolStripProgressBar { Width = 300 };
+        private bool _started;
+
+        public FrmMain()
+        {
+            Text = Global.SoftwareName + " " + Global.SoftwareVersion;
+            Size = new Size(1100, 800);
+            StartPosition = FormStartPosition.CenterScreen;
+            MenuStrip menu = new MenuStrip();
+            menu.Items.Add("语言(&L)", null, (s, e) => new FrmLanguage().ShowDialog(this));
+            StatusStrip status = new StatusStrip();
+            status.Items.Add(pbProgress);
+            Controls.Add(tcMain);
+            Controls.Add(menu);
+            Controls.Add(status);
+            MainMenuStrip = menu;
+
+            // 启动画面与烧录器类型选择在 WriterPro 程序集中
+            Form startupPage = CreateEntryForm("StartupPage");
+            if (startupPage != null)
+            {
+                startupPage.Show();
+                Application.DoEvents();
+            }
+            Form startUpBuffer = CreateEntryForm("StartUpBuffer");
+            startupPage?.Close();
+            _started = startUpBuffer == null || startUpBuffer.ShowDialog() == DialogResult.OK;
+            if (!_started)
+            {
+                return;
+            }
+
+            XMLDataProcessor.GetInstance().ReadXml(CONFIG_FILE);
+            Global.WaferDataProcessor.StartLoadFileThread();
+            foreach (WindowType type in Global.ShowWinTypeList)
+            {
+                switch (type)
+                {
+                    case WindowType.TALDARENCoreWindow: AddTab(WriterStrings.TaldarenWindowName, new FrmChipDataEditor(McuSeriesType.TALDARENCore)); break;
+                    case WindowType.Mcu51Window: AddTab(WriterStrings.Mcu51WinName, new FrmChipDataEditor(McuSeriesType.MCU51)); break;
+                    case WindowType.ARMCoreWindow: AddTab(WriterStrings.ARMWinName, new FrmChipDataEditor(McuSeriesType.ARM)); break;
+                    case WindowType.UpgradeWindow: AddTab(WriterStrings.UpgradeWinName, new FrmUpgrade()); break;
+                    // RemoteControlWindow: 远程烧写窗体(FrmClient)尚不存在
+                }
+            }
+
+            DelegateCollection.UpdateProgressBar += UpdateProgressBar;
+            FormClosed += (s, e) =>
+            {
+                DelegateCollection.UpdateProgressBar -= UpdateProgressBar;
+                SQLiteHelper.Instance.Free();
+            };
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            if (!_started)
+            {
+                Close();
+            }
+        }
+
+        private static Form CreateEntryForm(string name)
+        {
+            Type t = Assembly.GetEntryAssembly()?.GetType("WriterPro." + name);
+            return t == null ? null : (Form)Activator.CreateInstance(t);
+        }
+
+        private void AddTab(string text, Form form)
+        {
+            TabPage page = new TabPage(text);
+            tcMain.TabPages.Add(page);
+            AddFormToTabPage(page, form);
+        }
+
+        private void UpdateProgressBar(int value)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<int>(UpdateProgressBar), value);
+                return;
+            }
+            pbProgress.Value = Math.Max(pbProgress.Minimum, Math.Min(pbProgress.Maximum, value));
+        }
+
+        /// <summary>
+        /// 把窗体作为无边框子窗体填满标签页
+        /// </summary>
+        public static void AddFormToTabPage(TabPage page, Form form)
+        {
+            form.TopLevel = false;
+            form.FormBorderStyle = FormBorderStyle.None;
+            form.Dock = DockStyle.Fill;
+            form.Parent = page;
+            form.Show();
+        }
+    }
+}
