@@ -65,11 +65,14 @@ namespace TALDAREN.Writer
             }
 
             DelegateCollection.UpdateProgressBar += UpdateProgressBar;
-            FormClosed += (s, e) =>
-            {
-                DelegateCollection.UpdateProgressBar -= UpdateProgressBar;
-                SQLiteHelper.Instance.Free();
-            };
+            // 退出时关闭已打开的数据库
+            FormClosed += (s, e) => SQLiteHelper._instance?.Free();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            DelegateCollection.UpdateProgressBar -= UpdateProgressBar;
+            base.Dispose(disposing);
         }
 
         protected override void OnShown(EventArgs e)
