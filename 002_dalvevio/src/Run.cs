@@ -81,11 +81,11 @@ namespace dalvevio
 
             // The version offset depends on the writer type and, for two types, on
             // WriterHardwareVer, which SendReadVersionCmd must fill first.
-            if (Global.TarWriterType == WriterType.BELMETO8)
+            if (Global.TarWriterType == WriterType.BELMETOV8)
             {
                 ver_begin_addr = (Global.WriterHardwareVer > 1) ? 0xD8 : 0x4008;
             }
-            else  if (Global.TarWriterType == WriterType.BELMETO8_PRO)
+            else  if (Global.TarWriterType == WriterType.BELMETOV8_PRO)
             {
                 ver_begin_addr = 0xD8;
             }
@@ -93,7 +93,7 @@ namespace dalvevio
             {
                 ver_begin_addr = 0xD8;
             }
-            else if (Global.TarWriterType == WriterType.BELMETO8_LITE)
+            else if (Global.TarWriterType == WriterType.BELMETO_LITE)
             {
                 ver_begin_addr = (Global.WriterHardwareVer > 1) ? 0xD8 : 0x808;
             }
