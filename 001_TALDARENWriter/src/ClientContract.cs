@@ -2,6 +2,7 @@ using System.Threading;
 using System.Net;
 using TALDAREN.Socket.Core;
 using TALDAREN.USBHid.Core;
+using DelegateCollection = TALDAREN.Socket.Core.DelegateCollection;
 
 namespace TALDAREN.Writer
 {
@@ -82,7 +83,7 @@ namespace TALDAREN.Writer
                 return false;
             }
 
-            cProtocol.InitDataStream(socketState.SourceID, remoteID, SendDataType.BindClient, 0, null);
+            cProtocol.InitDataStream(socketState.SourceID, remoteID, SendDataType.BindRemoteClient, 0, null);
             this._client.SyncBufferSend(socketState, cProtocol.Stream);
             return true;
         }
@@ -100,7 +101,7 @@ namespace TALDAREN.Writer
                 _window.OnMessageReceive("请检查是否已连接服务器！");
                 return false;
             }
-            cProtocol.InitDataStream(socketState.SourceID, socketState.DestID, SendDataType.UnBindClient, 0, null);
+            cProtocol.InitDataStream(socketState.SourceID, socketState.DestID, SendDataType.UnbindRemoteClient, 0, null);
             this._client.SyncBufferSend(socketState, cProtocol.Stream);
             return true;
         }
@@ -167,20 +168,20 @@ namespace TALDAREN.Writer
         private bool ExecuteWrite()
         {
             CommunicateProtocol cProtocol = new CommunicateProtocol();
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.OPEN_WRITE, SendDataType.CMDType);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.OPEN_WRITE, SendDataType.WriterData);
             //写入McuType
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_TYPE, SendDataType.VerifyID);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_TYPE, SendDataType.DeviceConnectStatus);
             //擦除测试
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.ERASE_DATA, SendDataType.CMDType);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.ERASE_DATA, SendDataType.WriterData);
             //校验测试
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.VERIFY_DATA, SendDataType.CMDType);
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_ROM, SendDataType.CMDType);
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_CONFIG, SendDataType.CMDType);
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_EEPROM, SendDataType.CMDType);
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_LOCK, SendDataType.CMDType);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.VERIFY_DATA, SendDataType.WriterData);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_ROM, SendDataType.WriterData);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_CONFIG, SendDataType.WriterData);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_EEPROM, SendDataType.WriterData);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_LOCK, SendDataType.WriterData);
             //重启
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_RESET, SendDataType.CMDType);
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_FINISH, SendDataType.CMDType);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_RESET, SendDataType.WriterData);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_FINISH, SendDataType.WriterData);
             return true;
         }
 
@@ -192,15 +193,15 @@ namespace TALDAREN.Writer
         {
             CommunicateProtocol cProtocol = new CommunicateProtocol();
             //读取MCU编号
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.READ_MCU_ID, SendDataType.CMDType);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.READ_MCU_ID, SendDataType.WriterData);
             //写入McuType
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_TYPE, SendDataType.VerifyID);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.WRITE_TYPE, SendDataType.DeviceConnectStatus);
             //读Rom
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.READ_ROM, SendDataType.CMDType);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.READ_ROM, SendDataType.WriterData);
             //读Config
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.READ_CONFIG, SendDataType.CMDType);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.READ_CONFIG, SendDataType.WriterData);
             //恢复MCU开始位
-            this.ExecuteCommand(cProtocol, TALDARENCommandType.READ_FINISH, SendDataType.CMDType);
+            this.ExecuteCommand(cProtocol, TALDARENCommandType.READ_FINISH, SendDataType.WriterData);
             return true;
         }
 

@@ -60,7 +60,7 @@ namespace TALDAREN.Writer
                     case WindowType.Mcu51Window: AddTab(WriterStrings.Mcu51WinName, new FrmChipDataEditor(McuSeriesType.MCU51)); break;
                     case WindowType.ARMCoreWindow: AddTab(WriterStrings.ARMWinName, new FrmChipDataEditor(McuSeriesType.ARM)); break;
                     case WindowType.UpgradeWindow: AddTab(WriterStrings.UpgradeWinName, new FrmUpgrade()); break;
-                    // RemoteControlWindow: 远程烧写窗体(FrmClient)尚不存在
+                    case WindowType.RemoteControlWindow: AddTab(WriterStrings.RemoteWinName, new FrmClient()); break;
                 }
             }
 

@@ -1,0 +1,144 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using TALDAREN.Socket.Core;
+using TALDAREN.Writer.Properties;
+
+namespace TALDAREN.Writer
+{
+    /// <summary>
+    /// 遥控器窗体（远程烧写）：以本地客户端或远程烧写端连接服务器，本地客户端绑定远程ID后远程烧写/读取
+    /// </summary>
+    public class FrmClient : Form
+    {
+        private ClientContract _contract;
+        private bool _isBind;
+        private TextBox txtServerIP = new TextBox(), txtServerPort = new TextBox { Width = 60 }, txtRemoteID = new TextBox { Name = "txtRemoteID", Width = 60 };
+        private TextBox txtLog = new TextBox { Name = "txtLog", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
+        private ComboBox cmbMcuType = new ComboBox { Name = "cmbMcuType", DropDownStyle = ComboBoxStyle.DropDownList };
+        private RadioButton rbLocal = new RadioButton { Text = "本地客户端", Checked = true, AutoSize = true }, rbRemote = new RadioButton { Name = "rbRemote", Text = "远程烧写端", AutoSize = true };
+        private Button btnConnect = new Button { Name = "btnConnect", Text = "连接服务器", AutoSize = true }, btnDisconnect = new Button { Name = "btnDisconnect", Text = "断开连接", AutoSize = true, Enabled = false },
+            btnBind = new Button { Name = "btnBind", Text = "绑定", Enabled = false }, btnWrite = new Button { Name = "btnWrite", Text = "烧写", Enabled = false }, btnRead = new Button { Name = "btnRead", Text = "读取", Enabled = false };
+        private Label lblClientID = new Label { Name = "lblClientID", Text = "ID: 0", AutoSize = true }, lblStatus = new Label { Text = "未连接", AutoSize = true };
+        private ProgressBar pbProgress = new ProgressBar { Dock = DockStyle.Bottom };
+
+        public FrmClient()
+        {
+            Text = WriterStrings.RemoteWinName;
+            txtServerIP.Text = Settings.Default.ServerIP;
+            txtServerPort.Text = Settings.Default.ServerPort.ToString();
+            // 远程烧写的数据来自已打开的芯片窗体
+            cmbMcuType.Items.AddRange(Global.WriterData.Keys.Cast<object>().ToArray());
+            if (cmbMcuType.Items.Count > 0)
+            {
+                cmbMcuType.SelectedIndex = 0;
+            }
+            FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+            panel.Controls.AddRange(new Control[] { new Label { Text = "服务器", AutoSize = true }, txtServerIP, txtServerPort, rbLocal, rbRemote, btnConnect, btnDisconnect, lblStatus, lblClientID,
+                new Label { Text = "远程ID", AutoSize = true }, txtRemoteID, btnBind, cmbMcuType, btnWrite, btnRead });
+            Controls.AddRange(new Control[] { txtLog, pbProgress, panel });
+            btnConnect.Click += (s, e) =>
+            {
+                btnConnect.Enabled = false;
+                _contract = new ClientContract(this, rbRemote.Checked ? ClientType.RemoteWriterClient : ClientType.LocalWriterClient);
+                _contract.SyncConnectToServer();
+            };
+            btnDisconnect.Click += (s, e) =>
+            {
+                _contract.ShutDown();
+                UpdateConnctStatus(false);
+            };
+            btnBind.Click += (s, e) =>
+            {
+                if (_isBind)
+                {
+                    _contract.UnbindRemoteClient();
+                }
+                else
+                {
+                    _contract.BindRemoteClient(uint.Parse(txtRemoteID.Text));
+                }
+            };
+            btnWrite.Click += (s, e) => Execute(true);
+            btnRead.Click += (s, e) => Execute(false);
+        }
+
+        public string ServerIP { get { return txtServerIP.Text; } }
+
+        public int ServerPort { get { return int.Parse(txtServerPort.Text); } }
+
+        private void Execute(bool isWrite)
+        {
+            SetRunningState(false);
+            _contract.McuType = (McuSeriesType)cmbMcuType.SelectedItem;
+            if (isWrite)
+            {
+                _contract.SyncExecuteWrite();
+            }
+            else
+            {
+                _contract.SyncExecuteRead();
+            }
+        }
+
+        /// <summary>
+        /// 各回调来自套接字线程，切换到界面线程执行
+        /// </summary>
+        private void UI(Action action)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(action);
+            }
+            else
+            {
+                action();
+            }
+        }
+
+        public void UpdateConnctStatus(bool isConnected)
+        {
+            UI(() =>
+            {
+                lblStatus.Text = isConnected ? "已连接" : "未连接";
+                btnConnect.Enabled = rbLocal.Enabled = rbRemote.Enabled = !isConnected;
+                btnDisconnect.Enabled = isConnected;
+                btnBind.Enabled = isConnected && rbLocal.Checked;
+                if (!isConnected)
+                {
+                    SetBtnBindState(false);
+                }
+            });
+        }
+
+        public void OnMessageReceive(string msg)
+        {
+            UI(() => txtLog.AppendText(msg + Environment.NewLine));
+        }
+
+        public void InitClientID(uint id)
+        {
+            UI(() => lblClientID.Text = "ID: " + id);
+        }
+
+        public void SetBtnBindState(bool isBind)
+        {
+            UI(() =>
+            {
+                _isBind = isBind;
+                btnBind.Text = isBind ? "解绑" : "绑定";
+                SetRunningState(isBind);
+            });
+        }
+
+        public void SetRunningState(bool isEnabled)
+        {
+            UI(() => btnWrite.Enabled = btnRead.Enabled = isEnabled && _isBind);
+        }
+
+        public void OnUpdateProgressBar(int value)
+        {
+            UI(() => pbProgress.Value = value);
+        }
+    }
+}
