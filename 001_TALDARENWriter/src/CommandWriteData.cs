@@ -86,7 +86,9 @@ namespace TALDAREN.Writer
         /// </summary>
         public byte[] GetTCPOutputData(int dataLen, ref byte index)
         {
-            int offset = 0;
+            // 第index段从 index * MAX_TCP_SEND_DATA_LEN 开始
+            int offset = index * MAX_TCP_SEND_DATA_LEN;
+            dataLen += offset;
             List<byte> result = new List<byte>();
             while (dataLen > offset)
             {

@@ -82,10 +82,14 @@ namespace TALDAREN.Writer
         }
 
         /// <summary>
-        /// 各回调来自套接字线程，切换到界面线程执行
+        /// 各回调来自套接字线程，切换到界面线程执行（窗体已关闭则不再显示）
         /// </summary>
         private void UI(Action action)
         {
+            if (!IsHandleCreated)
+            {
+                return;
+            }
             if (InvokeRequired)
             {
                 BeginInvoke(action);
