@@ -9,7 +9,7 @@ namespace TALDAREN.Writer
         /// Per-MCU programming settings. ImageNumber is put into the erase and verify packets, and
         /// WriteOption2 into the MCU type packet.
         /// </summary>
-        public string ImageAnnotation;
+        public string ImageAnnotation = "";
         public byte ImageNumber;
         public byte CheckSum;
         public byte WriteOption0;
