@@ -7,7 +7,7 @@ using Xunit;
 namespace TALDAREN.Tests
 {
     // WriterPro's data (006_WriterPro/data.targets copies it here) read the way the program joins it:
-    // Program.ReadSystemInfoFile, FrmMain's config.xml, then Mcu/SQLiteHelper on the SQLCipher database.
+    // Program.ReadSystemInfoFile, Mcu/SQLiteHelper on the SQLCipher database, FrmMain's config.xml.
     public class DataTests
     {
         [Fact]
@@ -17,8 +17,6 @@ namespace TALDAREN.Tests
             Assert.True(File.Exists(@"data/database.db"));
             if (Global.McuDbTableNames.Count == 0)
                 Type.GetType("WriterPro.Program, WriterPro").GetMethod("ReadSystemInfoFile", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            if (XMLDataProcessor.GetInstance().GetConfigParamInfo("TCF8B") == null)
-                XMLDataProcessor.GetInstance().ReadXml(FrmMain.CONFIG_FILE);
 
             Mcu mcu = new Mcu();
             mcu.GetMcuBaseInfo("TM3F103C8");            // second table of system.info
@@ -33,15 +31,13 @@ namespace TALDAREN.Tests
             mcu.GetMcuBaseInfo("T51F9999");
             Assert.Equal(16384, mcu.RomSize);
 
-            // default config words of the chip's series; TCF8B inherits TCF8A less "3.7V", plus "1.8V"
-            ConfigDataProcessor cfg = new ConfigDataProcessor(McuSeriesType.MCU51);
-            cfg.SetDefaultConfigDatas(mcu.McuConfigSeries);
-            cfg.InitialCurrentConfigDataTable(mcu.McuConfigSeries);
-            Assert.Equal(new[] { 0xFF, 0xFF, 0xFF, 0xFF }, cfg.ConfigDatas);
-            CurrentConfigData boot = cfg.CurrCfgDataTable.Find(c => c.CfgId == "BOOT");
-            Assert.Equal(new object[] { "NO BOOT", 0 }, new object[] { boot.RadioAttrList[boot.SelRadioAttrIndex], boot.BootRomSize });
-            Assert.Equal(new[] { "2.0V", "2.6V", "DISABLE", "1.8V" },
-                XMLDataProcessor.GetInstance().GetConfigDataBaseList("TCF8B").Find(c => c.Id == "LVR").CfgAttrList.ConvertAll(a => a.Name));
+            // config.xml, read into its own XMLDataProcessor (FrmMain reads it into the shared one once):
+            // the chip's series, and TCF8B inheriting TCF8A less "3.7V", plus "1.8V"
+            XMLDataProcessor xml = (XMLDataProcessor)Activator.CreateInstance(typeof(XMLDataProcessor), true);
+            xml.ReadXml(FrmMain.CONFIG_FILE);
+            ConfigAttribute boot2K = xml.GetConfigDataBaseList(mcu.McuConfigSeries).Find(c => c.ValidBootArea).CfgAttrList[2];
+            Assert.Equal(new[] { 4, 0xFF, 2048, 2048 }, new[] { xml.GetConfigParamInfo(mcu.McuConfigSeries).Size, xml.GetDefaultValue("T51F"), boot2K.RomDifSize, boot2K.BootRomSize });
+            Assert.Equal(new[] { "2.0V", "2.6V", "DISABLE", "1.8V" }, xml.GetConfigDataBaseList("TCF8B").Find(c => c.Id == "LVR").CfgAttrList.ConvertAll(a => a.Name));
         }
     }
 }
