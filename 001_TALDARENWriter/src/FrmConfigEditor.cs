@@ -89,7 +89,7 @@ namespace TALDAREN.Writer
                 foreach ( Control item in controls )
                 {
                     string type  = item.GetType( ).ToString( );
-                    if ( item.GetType( ) == typeof( ColorCodedCheckedListBox ) || item.GetType( ) == typeof( RadioButtonList ) )
+                    if ( item.GetType( ) == typeof( ColorCodedCheckedListBox ) || item.GetType( ) == typeof( RadioButtonList ) || item.GetType( ) == typeof( TextBox ) )
                     {
                         dgvCfgEditor.Controls.Remove( item );
                     }
@@ -176,12 +176,14 @@ namespace TALDAREN.Writer
             if (ofd.ShowDialog( ) == DialogResult.OK)
             {
                 _fileDataProcessor  = new HexFileDataProcessor(ofd.FileName, _mcuType, false);
+                _fileDataProcessor.ReadDatas();
                 // The loaded bytes replace the whole configuration, so the grid and its overlay
                 // controls are rebuilt from scratch.
                 Global.WriterData[_mcuType].SetConfigDatas( (_fileDataProcessor as HexFileDataProcessor).Datas , 0);
               
                 UpdateConfigDataSource();
                 ShowConfigView();
+                OnUpdateCRC();
             }
         }
         private void btnExport_Click(object sender, EventArgs e)

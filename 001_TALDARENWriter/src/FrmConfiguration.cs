@@ -1520,7 +1520,8 @@ namespace TALDAREN.Writer
         {
             if (_parentTabc != null)
             {
-                _parentTabc.SelectedIndex = FrmMain.CONFIG_EDITOR_TABPAGE_INDEX;
+                // 自更新区/DATA页被隐藏(SetTabPageState)时配置编辑页前移，它总在最后的在线编程页之前
+                _parentTabc.SelectedIndex = Math.Min(FrmMain.CONFIG_EDITOR_TABPAGE_INDEX, _parentTabc.TabCount - 2);
             }
         }
 
@@ -1696,6 +1697,10 @@ namespace TALDAREN.Writer
                 }
             }
             UpdateConfigDataListView();
+            // 刷新CRC和校验和（数据已换成文件中的）
+            Global.WriterData[_mcuType].UpdateCrcAndChecksum();
+            UpdateCRCAndChecksum(Global.WriterData[_mcuType].CodeCRC16, Global.WriterData[_mcuType].ConfigCRC16,
+                              Global.WriterData[_mcuType].DataCRC16, Global.WriterData[_mcuType].ConfigChecksum);
             stream.Close();
             return true;
         }

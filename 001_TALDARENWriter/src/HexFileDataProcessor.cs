@@ -357,6 +357,12 @@ namespace TALDAREN.Writer
                     }
                 }
                 sr.Close();
+                // 按地址顺序的全部数据字节，配置编辑器载入配置字时读取 Datas
+                _datas.Clear();
+                foreach (var item in _allDatas)
+                {
+                    _datas.AddRange(item.Value);
+                }
 
                 if (isAdd)
                 {
