@@ -267,7 +267,9 @@ namespace TALDAREN.Socket.Core
         public override void SetConnection(bool isConnected, SocketState state)
         {
             //向前台终端页面发出终端记录操作信号（包括建连和断连操作）
-            string clientIP = !state.WorkSocket.Connected ? string.Empty : IPAddress.Parse(((IPEndPoint)state.WorkSocket.RemoteEndPoint).Address.ToString()) + ":" + ((IPEndPoint)state.WorkSocket.RemoteEndPoint).Port; // 客户端的ip (Mono: 断开后无RemoteEndPoint)
+            string clientIP; // 客户端的ip (Mono: 断开后读RemoteEndPoint抛出异常)
+            try { clientIP = IPAddress.Parse(((IPEndPoint)state.WorkSocket.RemoteEndPoint).Address.ToString()) + ":" + ((IPEndPoint)state.WorkSocket.RemoteEndPoint).Port; }
+            catch (SocketException) { clientIP = string.Empty; }
             //修改激发事件类型为统一激发事件类型
             EventArgCollection.SocketEventArgs tArgs = new EventArgCollection.SocketEventArgs
             {
