@@ -13,6 +13,7 @@ namespace IxdeTec
     {
         public const string Name = "IxdeTec";
         public const string Version = "0.6.0";
+        public const string Ver = Version;
 
         public static string Dir = string.Empty;
 

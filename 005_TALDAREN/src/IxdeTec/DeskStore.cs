@@ -78,6 +78,24 @@ namespace IxdeTec
             }
         }
 
+        // One document's record in a store (keyed by its full path in lower case) changed under the
+        // lock, marks first read fresh from disk; a null result removes it.
+        public static void Update(string sub, string path, Func<Dictionary<string, object>, Dictionary<string, object>> change)
+        {
+            lock (gate)
+            {
+                Load();
+                if (sub == "marks") ReloadMarks();
+                Dictionary<string, object> d = Sub(sub);
+                string full = Path.GetFullPath(path);
+                string key = full.ToLowerInvariant();
+                Dictionary<string, object> now = change(Msg.O(d, key) as Dictionary<string, object>);
+                if (now == null) d.Remove(key);
+                else { now["path"] = full; d[key] = now; }
+                Save();
+            }
+        }
+
         public static void Save()
         {
             lock (gate)

@@ -278,6 +278,11 @@ namespace IxdeTec {
     public static void Set(string key, object value) {
       Update(delegate(Dictionary<string, object> d) { d[key] = value; });
     }
+    // A value read back from the settings (a recovered piece's path) is used only when it is a path or nothing.
+    public static void Validate(object value, Action then) {
+      if (value == null || value is string) then();
+      else Native.Log("Settings value refused: " + value.GetType().Name);
+    }
     public static string LastFolder() {
       string f = Str("lastFolder", string.Empty);
       if (f.Length > 0 && Directory.Exists(f)) return f;
@@ -446,6 +451,23 @@ namespace IxdeTec {
       return "That file could not be opened.";
     }
     public static string Write(string path, byte[] data) { return Write(path, data, false); }
+    // A copy under its own name, written once through the same checked temporary file, with no
+    // safety version of what it replaces; a failure throws.
+    public static void WriteOnce(string path, byte[] data) {
+      string wrong = Problem(path, data);
+      if (wrong != null) throw new InvalidDataException(wrong);
+      lock (writeLock) {
+        string tmp = path + ".writer-tmp";
+        try {
+          WriteDurable(tmp, data);
+          if (File.Exists(path)) File.Replace(tmp, path, null); else File.Move(tmp, path);
+        } finally { try { if (File.Exists(tmp)) File.Delete(tmp); } catch { } }
+      }
+    }
+    // A system message fit to show: no paths, one line.
+    public static string Plain(string message) {
+      return LogScrub.Clean((message ?? string.Empty).Replace("\r", " ").Replace("\n", " ").Trim());
+    }
     // Another program holds the file, either by refusing to share it (a sharing
     // violation) or by holding it locked (a lock violation).
     private static bool IsLocked(Exception ex) {

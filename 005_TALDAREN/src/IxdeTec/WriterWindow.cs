@@ -290,7 +290,7 @@ namespace IxdeTec {
                     break;
                 }
                 case "printPdf":
-                    PrintPdf(Msg.O(d, "id"), Msg.S(d, "path"), Msg.O(d, "w"), Msg.O(d, "h"));
+                    SaveAsPdf(Msg.S(d, "path"), Msg.O(d, "id"), Msg.O(d, "w"), Msg.O(d, "h"));
                     break;
                 case "saveScrambled": {
                     // A scrambled copy, saved under a new name - never the
@@ -412,7 +412,7 @@ namespace IxdeTec {
                 case "cdp":
                     // A test-only route to the page's own diagnostics.
                     if (SelfTestPath() == null) break;
-                    CdpCall(Msg.O(d, "id"), Msg.S(d, "method"), Msg.S(d, "params"));
+                    CallDevTools(Msg.S(d, "method"), Msg.S(d, "params"), Msg.O(d, "id"));
                     break;
                 case "selftestStart":
                     // Where a self-test's result is written, so the test rides

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using WeCantSpell.Hunspell;
+
+namespace IxdeTec
+{
+    // One word checked against the Hunspell dictionary of its language (a copy in the data folder's
+    // spelling folder, else the system's), with the words the person added kept beside it.
+    public static class Spell
+    {
+        static readonly Dictionary<string, WordList> lists = new Dictionary<string, WordList>();
+        static readonly object gate = new object();
+        static readonly string[] SystemDirs = { "/usr/share/hunspell", "/usr/share/myspell" };
+
+        static string Tag(string lang) { return WebProfile.Clean(new[] { lang })[0]; }
+        static string UserFile(string lang) { return Path.Combine(Native.SubDir("spelling"), Tag(lang) + ".user.txt"); }
+
+        static WordList List(string lang)
+        {
+            string tag = Tag(lang);
+            lock (gate)
+            {
+                WordList w;
+                if (lists.TryGetValue(tag, out w)) return w;
+                string file = tag.Replace('-', '_') + ".dic";
+                foreach (string dir in new[] { Native.SubDir("spelling") }.Concat(SystemDirs))
+                    if (File.Exists(Path.Combine(dir, file)))
+                    {
+                        try { w = WordList.CreateFromFiles(Path.Combine(dir, file)); }
+                        catch (Exception e) { Native.Log("Spelling dictionary " + tag + " not read: " + e.Message); }
+                        break;
+                    }
+                if (w == null) Native.Log("No spelling dictionary for " + tag);
+                lists[tag] = w;
+                return w;
+            }
+        }
+
+        static bool Added(string word, string lang)
+        {
+            string f = UserFile(lang);
+            return File.Exists(f) && File.ReadAllLines(f).Contains(word);
+        }
+
+        // null when the word is right (or cannot be checked), else what might be meant, best first.
+        public static List<string> Suggest(string word, string lang)
+        {
+            word = (word ?? string.Empty).Trim();
+            if (word.Length == 0 || Added(word, lang)) return null;
+            WordList w = List(lang);
+            if (w == null) return null;
+            lock (gate) return w.Check(word) ? null : w.Suggest(word).Take(8).ToList();
+        }
+
+        // The word is kept as right from now on; false when it could not be.
+        public static bool Add(string word, string lang)
+        {
+            word = (word ?? string.Empty).Trim();
+            if (word.Length == 0 || word.Length > 64 || word.Any(char.IsWhiteSpace)) return false;
+            try
+            {
+                lock (gate) if (!Added(word, lang)) File.AppendAllLines(UserFile(lang), new[] { word });
+                return true;
+            }
+            catch (Exception e) { Native.Log("Word not added: " + e.Message); return false; }
+        }
+    }
+}
