@@ -381,5 +381,163 @@ namespace TALDAREN.Tests
             Assert.NotNull(shown);
             Assert.Contains(Tabs.All.Skip(n), x => x.TabPath == doc);
         }
+    
+        static System.Collections.Generic.IEnumerable<Dictionary<string, object>> Items(Dictionary<string, object> m, string key = "items")
+        {
+            return ((System.Collections.IList)m[key]).Cast<Dictionary<string, object>>();
+        }
+
+        [Fact]
+        public void TheDeskListsMarksStampsAndCopiesReports()
+        {
+            WriterWindow w = Ixde.NewTab();
+            string p = Ixde.Docx("Desk report.docx", "Report");
+            Ixde.Send(w, new { type = "openPath", path = p }, "file");
+            Ixde.Send(w, new { type = "deskMark", id = 1, path = p, set = new { kind = "mine", colour = "green" } }, "ok");
+            Dictionary<string, object> mark = (Dictionary<string, object>)Ixde.Send(w, new { type = "deskMarkGet", id = 2, path = p }, "ok")["mark"];
+            Assert.Equal(new object[] { "green", p }, new[] { mark["colour"], mark["path"] });
+            Dictionary<string, object> desk = Ixde.Send(w, new { type = "desk", id = 3, me = "Kim" }, "desk", m => (bool)m["fromRecord"] == false);
+            Assert.Contains(Items(desk), i => (string)i["path"] == p && i.ContainsKey("facts") && i.ContainsKey("marks"));
+            Ixde.Send(w, new { type = "deskStamp", id = 4, path = p, props = new { ValtatraStage = "sent", Other = "x" } }, "ok");
+            List<int> hashes;
+            Dictionary<string, object> props = (Dictionary<string, object>)DocFacts.Read(File.ReadAllBytes(p), out hashes)["props"];
+            Assert.Equal("sent", props["ValtatraStage"]);
+            Assert.False(props.ContainsKey("Other"));
+            Dictionary<string, object> c = Ixde.Send(w, new { type = "deskSaveCopy", id = 5, from = p, name = "Desk report", b64 = Convert.ToBase64String(File.ReadAllBytes(p)) }, "ok");
+            Assert.Equal(Path.Combine(Ixde.Root, "Desk report (2).docx"), c["path"]);
+        }
+
+        [Fact]
+        public void ACaseFolderIsAllowedItsFormulationReadAndWrittenAndItsNotesListed()
+        {
+            WriterWindow w = Ixde.NewTab();
+            string dir = Path.Combine(Ixde.Root, "Cases", "Sam");
+            Directory.CreateDirectory(Path.Combine(dir, "Notes"));
+            File.WriteAllText(Path.Combine(dir, "case.json"), "{\n  \"name\": \"Sam\",\n  \"focus\": \"Reading\",\n  \"report\": \"Report.docx\"\n}");
+            File.WriteAllText(Path.Combine(dir, "Notes", "Meeting transcript.txt"), "We met.");
+            string report = Path.Combine(dir, "Report.docx");
+            File.Copy(Ixde.Docx("Case report.docx", "Report"), report);
+            Assert.Equal(dir, Ixde.Send(w, new { type = "caseInfo", id = 1, path = report }, "ok")["caseFolder"]);
+            Assert.False((bool)Ixde.Send(w, new { type = "formRead", id = 2, path = report, noWatch = true }, "form")["allowed"]);
+            Ixde.Send(w, new { type = "caseAllow", id = 3, folder = dir }, "ok");
+            Assert.Equal("Sam", ((Dictionary<string, object>)Ixde.Send(w, new { type = "caseInfo", id = 4, path = report }, "ok")["case"])["name"]);
+            Assert.Equal("Reading", Ixde.Send(w, new { type = "formRead", id = 5, path = report, noWatch = true }, "form")["text"]);
+            Ixde.Send(w, new { type = "formWrite", id = 6, path = report, text = "Reading and spelling", html = "", @base = "Reading" }, "formSaved");
+            Assert.Contains("\"focus\": \"Reading and spelling\"", File.ReadAllText(Path.Combine(dir, "case.json")));
+            Assert.Equal("Reading and spelling", Ixde.Send(w, new { type = "formWrite", id = 7, path = report, text = "Other", html = "", @base = "Reading" }, "formConflict")["text"]);
+            Dictionary<string, object> note = Items(Ixde.Send(w, new { type = "notesList", id = 8, path = report }, "notesList")).Single();
+            Assert.Equal(true, note["transcript"]);
+            Assert.Equal("We met.", Ixde.Send(w, new { type = "notesRead", id = 9, path = report, file = note["file"] }, "notesText")["text"]);
+            Assert.Equal("notesRead", Ixde.Send(w, new { type = "notesRead", id = 10, path = report, file = Ixde.First }, "error")["of"]);
+        }
+
+        [Fact]
+        public void PhrasesSpellingAndAFileChosenToRead()
+        {
+            WriterWindow w = Ixde.NewTab();
+            string snap = Path.Combine(Ixde.Root, "data", "TextSnap");
+            Directory.CreateDirectory(snap);
+            Func<string, string> b = x => Convert.ToBase64String(Encoding.UTF8.GetBytes(x));
+            File.WriteAllText(Path.Combine(snap, "snippets.dat"), string.Join("\t", b("Greeting"), b("g"), b("Letters"), b("Dear parent,"), b("")) + "\n");
+            Assert.Equal("Dear parent,", Items(Ixde.Send(w, new { type = "phrases" }, "phrases")).Single()["text"]);
+            Dictionary<string, object> l = Ixde.Send(w, new { type = "spellLangs", id = 1, langs = new[] { "pt-PT", "xx" } }, "spellLangs");
+            Assert.Equal(new[] { "pt-PT" }, ((System.Collections.IList)l["langs"]).Cast<string>());
+            Assert.False((bool)l["now"]);
+            string sp = Path.Combine(Ixde.Data, "spelling");
+            Directory.CreateDirectory(sp);
+            File.WriteAllText(Path.Combine(sp, "en_GB.aff"), "SET UTF-8\nTRY esianrtolcdugmphbyfvkwz\n");
+            File.WriteAllText(Path.Combine(sp, "en_GB.dic"), "3\nadvice\nreading\nschool\n");
+            Dictionary<string, object> s = Ixde.Send(w, new { type = "spell", id = 2, word = "advise", lang = "en-GB" }, "spell");
+            Assert.True((bool)s["wrong"]);
+            Assert.Contains("advice", ((System.Collections.IList)s["sugg"]).Cast<string>());
+            Assert.True((bool)Ixde.Send(w, new { type = "spellAdd", word = "Valtatra", lang = "en-GB" }, "spellAdded")["ok"]);
+            Assert.False((bool)Ixde.Send(w, new { type = "spell", id = 3, word = "Valtatra", lang = "en-GB" }, "spell")["wrong"]);
+            string doc = Ixde.Docx("Chosen.docx", "Chosen");
+            Assert.Equal("readFile", Ixde.Send(w, new { type = "readFile", id = 4, path = doc }, "error")["of"]);
+            Assert.Equal(doc, Ixde.Send(w, new { type = "pickFile", id = 5 }, "picked", null, () => Ixde.Dialog(w, doc))["path"]);
+            Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(doc)), Ixde.Send(w, new { type = "readFile", id = 6, path = doc }, "fileBytes")["b64"]);
+            Assert.Equal("reveal", Ixde.Send(w, new { type = "reveal", path = Path.Combine(Ixde.Root, "none.docx") }, "error")["of"]);
+        }
+
+        [Fact]
+        public void TextSnapIsAskedOnItsLoopbackPort()
+        {
+            WriterWindow w = Ixde.NewTab();
+            Assert.Equal("snap", Ixde.Send(w, new { type = "snap", id = 1, path = "../x" }, "error")["of"]);
+            int port = new Random().Next(20000, 40000);
+            using (HttpListener h = new HttpListener())
+            {
+                h.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                h.Start();
+                Directory.CreateDirectory(Path.Combine(Ixde.Root, "data", "TextSnap"));
+                File.WriteAllText(Path.Combine(Ixde.Root, "data", "TextSnap", "port.txt"), port.ToString());
+                string body = null;
+                h.BeginGetContext(r => { HttpListenerContext c = h.EndGetContext(r); body = c.Request.Url.PathAndQuery + " " + new StreamReader(c.Request.InputStream).ReadToEnd(); byte[] o = Encoding.UTF8.GetBytes("{\"ok\":true}"); c.Response.OutputStream.Write(o, 0, o.Length); c.Response.Close(); }, null);
+                Assert.Equal("{\"ok\":true}", Ixde.Send(w, new { type = "snapAdd", id = 2, body = "A note" }, "snap")["text"]);
+                Assert.Equal("/note/add A note", body);
+            }
+        }
+
+        [Fact]
+        public void ASelfTestRunsWithItsDevToolsAndIsSaved()
+        {
+            WriterWindow w = Ixde.NewTab();
+            Assert.Null(Ixde.Send(w, new { type = "cdp", id = 1, method = "Browser.getVersion" }, null));
+            string at = (string)Ixde.Send(w, new { type = "selftestStart", id = 2 }, "selftestStarted")["path"];
+            Assert.Contains("WebView2 stand-in", (string)Ixde.Send(w, new { type = "cdp", id = 3, method = "Browser.getVersion" }, "cdp")["result"]);
+            Assert.Equal("cdp", Ixde.Send(w, new { type = "cdp", id = 4, method = "Page.reload" }, "error")["of"]);
+            try
+            {
+                Assert.True((bool)Ixde.Send(w, new { type = "selftestDone", text = "{\"passed\":3}", ok = "1" }, "selftestSaved")["ok"]);
+                Assert.Equal("{\"passed\":3}", File.ReadAllText(at));
+            }
+            finally { File.Delete(at); }
+        }
+
+        [Fact]
+        public void AnUpdateCheckThatCannotReachTheSiteSaysSoAndManifestsAreChecked()
+        {
+            WriterWindow w = Ixde.NewTab();
+            Dictionary<string, object> u = Ixde.Send(w, new { type = "checkUpdate", id = 1 }, "updateState", m => m.ContainsKey("id"));
+            Assert.Equal("error", u["state"]);
+            Assert.Equal("Writer could not reach valtatra.com. Check the internet connection and try again.", u["message"]);
+            string sha = new string('a', 64);
+            Assert.Null(Updater.Parse("{\"version\":\"0.6.1\",\"url\":\"https://valtatra.com/d/IxdeTec-Setup-0.6.1.exe\",\"sha256\":\"" + sha + "\",\"releases\":[{\"version\":\"0.6.1\"},{\"version\":\"0.5.0\"}]}"));
+            Assert.Equal(new object[] { "0.6.1", 1 }, new object[] { Updater.Latest, Updater.Notes.Count });
+            Assert.Equal("The download address is not on valtatra.com.", Updater.Parse("{\"version\":\"0.7\",\"url\":\"https://valtatra.com.example/x.exe\",\"sha256\":\"" + sha + "\"}"));
+            Assert.Equal("The update has no checksum, so Writer will not install it.", Updater.Parse("{\"version\":\"0.7\",\"url\":\"https://valtatra.com/x.exe\"}"));
+            Assert.Null(Updater.Parse("{\"version\":\"0.5.9\"}"));
+        }
+
+        [Fact]
+        public void WriterIsRegisteredForWordDocuments()
+        {
+            WriterWindow w = Ixde.NewTab();
+            try
+            {
+                Dictionary<string, object> d = Ixde.Send(w, new { type = "makeDefault", id = "1" }, "defaultApp");
+                Assert.Equal(new object[] { true, false }, new[] { d["registered"], d["isDefault"] });
+                Assert.Equal(true, Ixde.Send(w, new { type = "defaultApp", id = "2" }, "defaultApp")["registered"]);
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\IxdeTec.docx", false);
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Valtatra", false);
+                using (Microsoft.Win32.RegistryKey k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\RegisteredApplications", true)) k.DeleteValue("IxdeTec", false);
+                using (Microsoft.Win32.RegistryKey k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Classes\.docx\OpenWithProgids", true)) k.DeleteValue("IxdeTec.docx", false);
+            }
+        }
+
+        [Fact]
+        public void LumipediaAndAskPanesOpenInTheirOwnViews()
+        {
+            WriterWindow w = Ixde.NewTab();
+            Assert.Equal("https://wikihost.example/lumipedia", Ixde.Send(w, new { type = "lumi", show = true, x = 10, y = 10, w = 300, h = 400, dpr = 1 }, "lumiState", m => (bool)m["loading"] == false)["url"]);
+            Ixde.Send(w, new { type = "lumiGo", url = "https://wikihost.example/lumipedia/Reading" }, "lumiState", m => (string)m["url"] == "https://wikihost.example/lumipedia/Reading");
+            Assert.Equal("chatgpt", Ixde.Send(w, new { type = "ask", show = true, x = 10, y = 10, w = 300, h = 400, dpr = 1 }, "askState")["assistant"]);
+            Assert.Equal("claude", Ixde.Send(w, new { type = "askUse", id = "claude" }, "askState")["assistant"]);
+            Ixde.Send(w, new { type = "askSignOut", id = 1 }, "ok", m => (string)m["of"] == "askSignOut");
+            Assert.True(Ixde.Send(w, new { type = "askBrowsers", id = 2 }, "askBrowsers").ContainsKey("items"));
+        }
     }
 }

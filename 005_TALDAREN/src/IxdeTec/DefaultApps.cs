@@ -20,7 +20,7 @@ namespace IxdeTec
                 k.SetValue(null, "Word document (IxdeTec)");
                 using (RegistryKey c = k.CreateSubKey(@"shell\open\command")) c.SetValue(null, Command);
             }
-            using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Classes\.docx\OpenWithProgids")) k.SetValue(ProgId, new byte[0], RegistryValueKind.None);
+            using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Classes\.docx\OpenWithProgids")) k.SetValue(ProgId, string.Empty);
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(Caps))
             {
                 k.SetValue("ApplicationName", App.Name);
