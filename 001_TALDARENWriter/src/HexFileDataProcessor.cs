@@ -315,9 +315,9 @@ namespace TALDAREN.Writer
                                 extAddr += ((UInt32)(Convert.ToByte(data.Substring(i * 2, 2), 16))) << ((dataLen - 1 - i) * 8);
                             }
 
-                            // The shift grows with each type-04 record seen, so the first one is
-                            // used as-is and the second is shifted by 16 bits.
-                            extAddr <<= extNum*16;
+                            // A type-04 record holds the upper 16 bits of the address (Intel HEX),
+                            // so "0001" puts the following records at 0x10000 and up.
+                            extAddr <<= 16;
 
                             extNum++;
 
