@@ -85,14 +85,14 @@ namespace TALDAREN.Writer
 
 
             tempData = datas[46];
-            // Checksums are little-endian 32-bit values, lowest byte first.
-            uint tempUint = (uint)((datas[50] << 24) + (datas[49] << 16) + (datas[48] << 8) + datas[47]);
+            // Checksums are little-endian 16-bit values at 47, 49 and 51, as CommandWriteImageInfo2 packs them.
+            uint tempUint = (uint)((datas[48] << 8) + datas[47]);
             log.AppendFormat("程序校验值={0}\n", tempUint);
 
-            tempUint = (uint)((datas[54] << 24) + (datas[53] << 16) + (datas[52] << 8) + datas[51]);
+            tempUint = (uint)((datas[50] << 8) + datas[49]);
             log.AppendFormat("配置校验值={0}\n", tempUint);
 
-            tempUint = (uint)((datas[58] << 24) + (datas[57] << 16) + (datas[56] << 8) + datas[55]);
+            tempUint = (uint)((datas[52] << 8) + datas[51]);
             log.AppendFormat("数据校验值={0}\n", tempUint);
         }
     }

@@ -19,6 +19,7 @@ namespace TALDAREN.Writer
 
         private TabControl tcMain = new TabControl { Dock = DockStyle.Fill };
         private ToolStripProgressBar pbProgress = new ToolStripProgressBar { Width = 300 };
+        private ToolStripStatusLabel lbWriterInfo = new ToolStripStatusLabel();
         private bool _started;
 
         public FrmMain()
@@ -30,6 +31,7 @@ namespace TALDAREN.Writer
             menu.Items.Add("语言(&L)", null, (s, e) => new FrmLanguage().ShowDialog(this));
             StatusStrip status = new StatusStrip();
             status.Items.Add(pbProgress);
+            status.Items.Add(lbWriterInfo);
             Controls.Add(tcMain);
             Controls.Add(menu);
             Controls.Add(status);
@@ -81,6 +83,11 @@ namespace TALDAREN.Writer
             if (!_started)
             {
                 Close();
+            }
+            else
+            {
+                // 烧写器ID与固件版本（固件与软件自带固件不一致时提示）
+                lbWriterInfo.Text = FrmConfiguration.ReadWriterVersionInfo() ?? "烧写器设备未连接，请检查！";
             }
         }
 
