@@ -58,7 +58,7 @@ namespace TALDAREN.Writer {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 0x{0:2X}  {1:3}个字节  {2}行.
+        ///   Looks up a localized string similar to 每行.
         /// </summary>
         internal static string BytesPerLinesCommon {
             get {
