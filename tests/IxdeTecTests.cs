@@ -28,14 +28,19 @@ namespace TALDAREN.Tests
         public void Dispose()
         {
             ApplicationContext ctx = (ApplicationContext)typeof(Tabs).GetField("ctx", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            Ixde.Win.Invoke(new Action(ctx.ExitThread));
+            // Mono's X11 driver posts the quit to the context's main form, else to a window of the
+            // first WinForms thread (which may be another test's).
+            Ixde.Win.Invoke(new Action(delegate { ctx.MainForm = Ixde.Win; ctx.ExitThread(); }));
             Ixde.Thread.Join(5000);
+            Ixde.ContextControl.SetValue(null, Ixde.OtherContext);
         }
     }
 
     public static class Ixde
     {
         public static Thread Thread;
+        public static readonly FieldInfo ContextControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
+        public static readonly object OtherContext = ContextControl.GetValue(null);
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "ixdetec-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         public static readonly string Data = Path.Combine(Root, "data", "IxdeTec");
         public static readonly JavaScriptSerializer Json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
@@ -50,7 +55,17 @@ namespace TALDAREN.Tests
             // Anything the updater asks of the network meets a closed port on this machine instead.
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
             string first = First = Docx("First.docx", "Advice for Sam");
-            Thread t = Thread = new Thread(delegate() { App.Run(new[] { "--quiet", first }); }) { IsBackground = true, Name = "IxdeTec" };
+            FieldInfo cc = ContextControl;
+            Thread t = Thread = new Thread(delegate()
+            {
+                // Mono posts every WinForms SynchronizationContext through one control made on the
+                // first thread that used one (another test's); for this run it is made here, on the
+                // window thread, as it is in the program.
+                Control c = new Control();
+                c.CreateControl();
+                cc.SetValue(null, c);
+                App.Run(new[] { "--quiet", first });
+            }) { IsBackground = true, Name = "IxdeTec" };
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             Until(() => Tabs.All.Count > 0, 20000);

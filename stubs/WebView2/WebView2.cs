@@ -9,7 +9,6 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -158,16 +157,16 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2
     {
-        readonly SynchronizationContext ui;
+        readonly Control ui;
         readonly Dictionary<string, string> hosts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         readonly List<string> history = new List<string>();
         readonly List<string> posted = new List<string>();
         internal Action Changed;
 
-        internal CoreWebView2(CoreWebView2Environment env, CoreWebView2ControllerOptions o)
+        internal CoreWebView2(CoreWebView2Environment env, CoreWebView2ControllerOptions o, Control view)
         {
             Environment = env;
-            ui = SynchronizationContext.Current;
+            ui = view;
             Profile = new CoreWebView2Profile { ProfileName = o == null ? "Default" : o.ProfileName };
         }
 
@@ -188,8 +187,8 @@ namespace Microsoft.Web.WebView2.Core
         public event EventHandler<object> HistoryChanged;
         public event EventHandler<object> DocumentTitleChanged;
 
-        // Events reach the handlers later, on the thread that made the view, as Edge delivers them.
-        void OnUi(Action a) { if (ui != null) ui.Post(delegate { a(); }, null); else a(); }
+        // Events reach the handlers later, on the view's thread, as Edge delivers them.
+        void OnUi(Action a) { if (ui.IsHandleCreated && !ui.IsDisposed) ui.BeginInvoke(a); else a(); }
 
         public void SetVirtualHostNameToFolderMapping(string hostName, string folderPath, CoreWebView2HostResourceAccessKind accessKind)
         {
@@ -319,7 +318,7 @@ namespace Microsoft.Web.WebView2.WinForms
             if (_coreWebView2Controller == null)
             {
                 if (environment == null) environment = CoreWebView2Environment.CreateAsync().Result;
-                var core = new CoreWebView2(environment, controllerOptions);
+                var core = new CoreWebView2(environment, controllerOptions, this);
                 core.Changed = delegate { if (IsHandleCreated && !IsDisposed) BeginInvoke(new Action(Invalidate)); };
                 _coreWebView2Controller = new CoreWebView2Controller { CoreWebView2 = core };
                 CoreWebView2InitializationCompleted?.Invoke(this, EventArgs.Empty);
