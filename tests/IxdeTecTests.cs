@@ -32,6 +32,7 @@ namespace TALDAREN.Tests
             // first WinForms thread (which may be another test's).
             Ixde.Win.Invoke(new Action(delegate { ctx.MainForm = Ixde.Win; ctx.ExitThread(); }));
             Ixde.Thread.Join(5000);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Ixde.DataHomeBefore);
             Ixde.ContextControl.SetValue(null, Ixde.OtherContext);
         }
     }
@@ -39,6 +40,7 @@ namespace TALDAREN.Tests
     public static class Ixde
     {
         public static Thread Thread;
+        public static readonly string DataHomeBefore = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         public static readonly FieldInfo ContextControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
         public static readonly object OtherContext = ContextControl.GetValue(null);
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "ixdetec-tests-" + Guid.NewGuid().ToString("N").Substring(0, 8));

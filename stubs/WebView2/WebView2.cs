@@ -178,6 +178,7 @@ namespace Microsoft.Web.WebView2.Core
         public bool CanGoBack { get { return history.Count > 1; } }
 
         public event EventHandler<CoreWebView2WebMessageReceivedEventArgs> WebMessageReceived;
+#pragma warning disable CS0067 // raised by page script, pop-ups, clipboard reads and renderer crashes, none of which exist here
         public event EventHandler<CoreWebView2NewWindowRequestedEventArgs> NewWindowRequested;
         public event EventHandler<CoreWebView2NavigationStartingEventArgs> NavigationStarting;
         public event EventHandler<CoreWebView2NavigationCompletedEventArgs> NavigationCompleted;
@@ -186,6 +187,7 @@ namespace Microsoft.Web.WebView2.Core
         public event EventHandler<CoreWebView2SourceChangedEventArgs> SourceChanged;
         public event EventHandler<object> HistoryChanged;
         public event EventHandler<object> DocumentTitleChanged;
+#pragma warning restore CS0067
 
         // Events reach the handlers later, on the view's thread, as Edge delivers them.
         void OnUi(Action a) { if (ui.IsHandleCreated && !ui.IsDisposed) ui.BeginInvoke(a); else a(); }
