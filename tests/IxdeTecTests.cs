@@ -446,6 +446,9 @@ namespace TALDAREN.Tests
             Assert.Equal(true, note["transcript"]);
             Assert.Equal("We met.", Ixde.Send(w, new { type = "notesRead", id = 9, path = report, file = note["file"] }, "notesText")["text"]);
             Assert.Equal("notesRead", Ixde.Send(w, new { type = "notesRead", id = 10, path = report, file = Ixde.First }, "error")["of"]);
+            // Cases opens through its registered scheme or the browser; either way the page hears back
+            Ixde.Send(w, new { type = "openInCases", id = 11, path = report }, null);
+            Ixde.Until(() => Ixde.Core(w).Posted.Any(x => x.Contains("\"of\":\"openInCases\"")));
         }
 
         [Fact]
