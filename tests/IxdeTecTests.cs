@@ -33,6 +33,7 @@ namespace TALDAREN.Tests
             Ixde.Win.Invoke(new Action(delegate { ctx.MainForm = Ixde.Win; ctx.ExitThread(); }));
             Ixde.Thread.Join(5000);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Ixde.DataHomeBefore);
+            try { Directory.Delete(Ixde.Root, true); } catch { }
             Ixde.ContextControl.SetValue(null, Ixde.OtherContext);
         }
     }
