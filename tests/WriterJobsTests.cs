@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -89,12 +88,11 @@ namespace TALDAREN.Tests
         [Fact]
         public void MainWindowShowsWriterIdAndVersionWarnsOfOtherFirmwareAndShowsAnAbsentWriter()
         {
-            // the software's firmware (the upgrade page's program.dat) planted as V2.09, which the writer does not run
-            string shipped = Global.ProgDataFile, other = Path.Combine(Path.GetTempPath(), "program_v209.dat");
-            byte[] code = Global.DESDecrypt(shipped), key = Encoding.ASCII.GetBytes("TLDRN-8K");
-            new byte[] { 0xFE, 0x24, 0x09, 0x02 }.CopyTo(code, 0x4008);
-            using (DES des = DES.Create()) File.WriteAllBytes(other, des.CreateEncryptor(key, key).TransformFinalBlock(code, 0, code.Length));
-            Global.ProgDataFile = other;
+            // the software's firmware (data/upgrade/program.bin) planted as V2.09, which the writer does not run
+            string shipped = Path.Combine("data", "upgrade", "program.bin");
+            byte[] code = File.ReadAllBytes(shipped), planted = (byte[])code.Clone();
+            new byte[] { 0xFE, 0x24, 0x09, 0x02 }.CopyTo(planted, 0x4008);
+            File.WriteAllBytes(shipped, planted);
             try
             {
                 Func<FrmMain, string> status = main => main.Controls.OfType<StatusStrip>().Single().Items.OfType<ToolStripStatusLabel>().Single().Text;
@@ -113,7 +111,7 @@ namespace TALDAREN.Tests
                     Assert.Empty(Asked);
                 });
             }
-            finally { Global.ProgDataFile = shipped; File.Delete(other); }
+            finally { File.WriteAllBytes(shipped, code); }
         }
 
         [Fact]

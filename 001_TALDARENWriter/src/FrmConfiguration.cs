@@ -1262,8 +1262,7 @@ namespace TALDAREN.Writer
                         // The bundled firmware image keeps its version at 0x4008..0x400B in the
                         // same layout as reply bytes 26..29. The length check keeps those four
                         // reads inside the buffer.
-                        // 软件自带固件即升级页所写的 Global.ProgDataFile（DES 加密），不再是明文 program.bin
-                        byte[] fileBuffer = Global.DESDecrypt(Global.ProgDataFile);
+                        byte[] fileBuffer = ReadFile(_progDdataFile);
                         if (fileBuffer.Length > 0x400C)
                         {
                             ymd = (fileBuffer[0x4009] << 8) + fileBuffer[0x4008];
