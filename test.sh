@@ -13,10 +13,10 @@ for f in tests/*Tests.cs; do
   class=TALDAREN.Tests.$(basename "$f" .cs)
   out=$(mktemp)
   set +e
-  timeout 900 mono "$runner" tests/bin/Debug/net48/TALDAREN.Tests.dll -noshadow -parallel none -class "$class" 2>&1 | tee "$out"
+  timeout 300 mono "$runner" tests/bin/Debug/net48/TALDAREN.Tests.dll -noshadow -parallel none -class "$class" 2>&1 | tee "$out"
   rc=${PIPESTATUS[0]}
   set -e
-  line=$(grep -E 'Total: [0-9]+' "$out" | tail -n 1)
+  line=$(grep -E 'Total: [0-9]+' "$out" | tail -n 1 || true)
   if [ -z "$line" ]; then
     echo "$class: no result (exit $rc)"; failed=$((failed + 1)); continue
   fi
