@@ -6,6 +6,8 @@
 set -eo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# Mono's file dialog opens in the Desktop folder and refuses a typed path while that folder is missing
+mkdir -p "$(xdg-user-dir DESKTOP 2>/dev/null || echo "$HOME/Desktop")"
 dotnet build TALDAREN.slnx -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 passed=0; failed=0; skipped=0
