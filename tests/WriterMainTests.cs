@@ -1,13 +1,17 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using TALDAREN.Writer;
 using TALDAREN.Writer.DelegateSet;
+using WriterPro;
 using Xunit;
 
 namespace TALDAREN.Tests
 {
-    /// <summary>W1: the main window hosts one borderless page per window named in system.info and shows the progress jobs raise.</summary>
+    /// <summary>W1: the main window hosts one borderless page per window named in system.info and shows the progress jobs raise.
+    /// Issue 4: the start path (system.info read by Program, one tab per window, the writer type kept in data.dat).</summary>
     public class WriterMainTests
     {
         [Fact]
@@ -27,6 +31,48 @@ namespace TALDAREN.Tests
                 DelegateCollection.OnUpdateProgressBar(40);
                 Assert.Equal(40, frm.Controls.OfType<StatusStrip>().Single().Items.OfType<ToolStripProgressBar>().Single().Value);
             }
+        }
+
+        [Fact]
+        public void StartReadsSystemInfoIntoOneTabPerWindowAndKeepsTheWriterTypeInDataDat()
+        {
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            // FrmMain reads config.xml into the shared XMLDataProcessor, which takes it once per process
+            Action reset = () => typeof(XMLDataProcessor).GetField("_xmlDataProcessor", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Global.ShowWinTypeList.Clear();
+            typeof(StartUpBuffer).Assembly.GetType("WriterPro.Program").GetMethod("ReadSystemInfoFile", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Assert.Equal(new[] { WindowType.TALDARENCoreWindow, WindowType.Mcu51Window, WindowType.ARMCoreWindow, WindowType.UpgradeWindow, WindowType.RemoteControlWindow }, Global.ShowWinTypeList.ToArray());
+            reset();
+            try
+            {
+                using (var frm = new FrmMain())
+                {
+                    var pages = frm.Controls.OfType<TabControl>().Single().TabPages.Cast<TabPage>().Select(p => p.Controls[0]).ToList();
+                    Assert.Equal(new[] { typeof(FrmChipDataEditor), typeof(FrmChipDataEditor), typeof(FrmChipDataEditor), typeof(FrmUpgrade), typeof(FrmClient) }, pages.Select(c => c.GetType()));
+                    Assert.Equal(new[] { McuSeriesType.TALDARENCore, McuSeriesType.MCU51, McuSeriesType.ARM }, pages.OfType<FrmChipDataEditor>().Select(c => (McuSeriesType)typeof(FrmChipDataEditor).GetField("_mcuSeriesType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c)).ToArray());
+                }
+            }
+            finally { reset(); }
+
+            // the writer-type dialog: shipped data.dat preselects BELMETOV8 (flag 1); BELMETOV8_PRO chosen is saved as flag 2 and preselected next time
+            string dat = @"data/data.dat", kept = File.ReadAllText(dat);
+            try
+            {
+                using (var buffer = new StartUpBuffer())
+                {
+                    ComboBox types = buffer.Controls.OfType<ComboBox>().Single();
+                    Assert.Equal(0, types.SelectedIndex);
+                    types.SelectedIndex = 1;
+                    buffer.Show();
+                    ((Button)buffer.AcceptButton).PerformClick();
+                    Assert.Equal(DialogResult.OK, buffer.DialogResult);
+                }
+                Assert.Equal("2", FileUtility.GetKeyValue("WriterType", "Data", dat));
+                Assert.Equal((byte)WriterType.BELMETOV8_PRO, Global.CurrentWriterType);
+                using (var buffer = new StartUpBuffer())
+                    Assert.Equal(1, buffer.Controls.OfType<ComboBox>().Single().SelectedIndex);
+            }
+            finally { File.WriteAllText(dat, kept); }
         }
     }
 }
