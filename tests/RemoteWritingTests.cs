@@ -33,8 +33,8 @@ namespace TALDAREN.Tests
             l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
-            Settings.Default.ServerIP = "127.0.0.1";
-            Settings.Default.ServerPort = port;
+            Settings.Default["ServerIP"] = "127.0.0.1";
+            Settings.Default["ServerPort"] = port;
             // 服务器是自己的程序(SocketServerHost)，如README所述启动；它打印端点和"等待客户端连接..."后即在监听
             Process host = Process.Start(new ProcessStartInfo("mono", "SocketServerHost.exe 127.0.0.1 " + port)
                 { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory });
