@@ -187,7 +187,7 @@ namespace TALDAREN.Socket.Core
         {
             try
             {
-                // Dispose assumes a connect attempt has already created _state.
+                // _state stays null until a connect attempt creates it.
                 if (_state?.WorkSocket != null && _state.WorkSocket.Connected)
                 {
                     _state.WorkSocket.Shutdown(SocketShutdown.Both);
