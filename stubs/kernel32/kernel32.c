@@ -57,42 +57,18 @@ static char *key_of(char *line, char **val) {
   return trim(t);
 }
 
-/* Appends s and a zero to a zero-separated list of at most size bytes; 0 when full. */
-static int add_name(char *out, int size, int *len, const char *s) {
-  int l = (int)strlen(s);
-  if (*len + l + 2 > size) {
-    int room = size - 2 - *len;
-    if (room > 0) { memcpy(out + *len, s, room); *len += room; out[(*len)++] = 0; }
-    return 0;
-  }
-  memcpy(out + *len, s, l + 1);
-  *len += l + 1;
-  return 1;
-}
-
 int GetPrivateProfileString(const char *section, const char *key, const char *def, char *out, int size, const char *file) {
-  int n = 0, i, len = 0, in = 0, found = 0, full = 0;
+  int n = 0, i, len, in = 0;
   char **l = readlines(file, &n), *s, *k, *v, *res = NULL;
-  if (!out || size <= 0) return 0;
-  for (i = 0; i < n && !full; i++) {
+  for (i = 0; i < n; i++) {
     char *copy = strdup(l[i]);
-    if ((s = section_of(copy))) {
-      in = section && strcasecmp(s, section) == 0;
-      if (!section) full = !add_name(out, size, &len, s);
-    } else if (in && (k = key_of(copy, &v))) {
-      if (!key) full = !add_name(out, size, &len, k);
-      else if (!found && strcasecmp(k, key) == 0) { res = strdup(v); found = 1; }
-    }
+    if ((s = section_of(copy))) in = strcasecmp(s, section) == 0;
+    else if (in && !res && (k = key_of(copy, &v)) && strcasecmp(k, key) == 0) res = strdup(v);
     free(copy);
   }
   for (i = 0; i < n; i++) free(l[i]);
   free(l);
-  if (!section || !key) {  /* lists end with one more zero; the count leaves it out */
-    if (size >= 2) { out[len] = 0; if (len == 0) out[1] = 0; }
-    else out[0] = 0;
-    return full ? size - 2 : len;
-  }
-  if (!found) res = strdup(def ? def : "");
+  if (!res) res = strdup(def ? def : "");
   len = (int)strlen(res);
   if (len > size - 1) len = size - 1;
   memcpy(out, res, len);
@@ -101,12 +77,11 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
   return len;
 }
 
-/* key NULL deletes the section, value NULL deletes the key; otherwise sets or adds it. */
+/* Sets the key in the section, or adds it (and the section). */
 int WritePrivateProfileString(const char *section, const char *key, const char *val, const char *file) {
   int n = 0, i, in = 0, seen = 0, done = 0;
   char **l = readlines(file, &n), *p, *s, *k, *v;
   FILE *f;
-  if (!section) return 0;
   p = fixpath(file);
   f = fopen(p, "w");
   free(p);
@@ -115,23 +90,19 @@ int WritePrivateProfileString(const char *section, const char *key, const char *
     char *copy = strdup(l[i]);
     int drop = 0;
     if ((s = section_of(copy))) {
-      if (in && !done && key && val) { fprintf(f, "%s=%s\n", key, val); done = 1; }
+      if (in && !done) { fprintf(f, "%s=%s\n", key, val); done = 1; }
       in = strcasecmp(s, section) == 0;
       seen |= in;
-      drop = in && !key;
-    } else if (in) {
-      drop = !key;
-      if (key && (k = key_of(copy, &v)) && strcasecmp(k, key) == 0) {
-        drop = 1;
-        if (val && !done) { fprintf(f, "%s=%s\n", key, val); done = 1; }
-      }
+    } else if (in && (k = key_of(copy, &v)) && strcasecmp(k, key) == 0) {
+      drop = 1;
+      if (!done) { fprintf(f, "%s=%s\n", key, val); done = 1; }
     }
     if (!drop) fprintf(f, "%s\n", l[i]);
     free(copy);
     free(l[i]);
   }
   free(l);
-  if (key && val && !done) {
+  if (!done) {
     if (!seen) fprintf(f, "[%s]\n", section);
     fprintf(f, "%s=%s\n", key, val);
   }
