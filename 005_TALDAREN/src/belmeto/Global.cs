@@ -50,21 +50,8 @@ namespace belmeto
             CRC32 = GetCRC32(uint.MaxValue, mcu.RomDatas.Concat(cfg).Concat(mcu.EeDatas));
         }
 
-        public static uint GetCRC32(byte[] datas) { return GetCRC32(uint.MaxValue, datas); }
-
-        /// <summary>
-        /// CRC-32（多项式 0xEDB88320 反射，初值 init，结果异或 0xFFFFFFFF）；init 为 0xFFFFFFFF 时即标准 CRC-32
-        /// </summary>
-        public static uint GetCRC32(uint init, IEnumerable<byte> datas)
-        {
-            uint crc = init;
-            foreach (byte b in datas)
-            {
-                crc ^= b;
-                for (int i = 0; i < 8; i++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-            }
-            return ~crc;
-        }
+        public static uint GetCRC32(byte[] datas) { return TALDAREN.Writer.Global.GetCRC32(datas); }
+        public static uint GetCRC32(uint init, IEnumerable<byte> datas) { return TALDAREN.Writer.Global.GetCRC32(init, datas); }
 
         /// <summary>
         /// CRC-16（多项式 0x1021，初值 0xFFFF，结果不异或）
