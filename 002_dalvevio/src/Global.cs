@@ -43,11 +43,6 @@ namespace dalvevio
         ERROR_READ_DATA, ERROR_READ_EEDATA, ERROR_SEND_CONFIG, ERROR_SEND_DATA, ERROR_SEND_EEDATA, ERROR_VERIFY, ERROR_WORNG_WRITERID
     }
 
-    public enum E_STOP_DEVICE_MODE
-    {
-        ALL_OK_MODE, ALL_FAIL_MODE
-    }
-
     internal static class WriterStrings
     {
         public const string WriterBsicInfoMsg1 = "烧写器固件和软件固件版本不一致", WriterBsicInfoMsg2 = "烧写器固件版本：", WriterBsicInfoMsg3 = "软件固件版本：",
