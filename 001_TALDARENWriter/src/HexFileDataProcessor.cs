@@ -281,7 +281,6 @@ namespace TALDAREN.Writer
             UInt32 extAddr = 0;
             UInt16 dataLen = 0;
             int orgAddr = 0;
-            int extNum = 0;
             bool isAdd = false;
             string oneRow = "";
             byte type=0xff;
@@ -318,8 +317,6 @@ namespace TALDAREN.Writer
                             // A type-04 record holds the upper 16 bits of the address (Intel HEX),
                             // so "0001" puts the following records at 0x10000 and up.
                             extAddr <<= 16;
-
-                            extNum++;
 
                             continue;
                         }

@@ -7,7 +7,7 @@ namespace TALDAREN.Socket.Core
     /// </summary>
     public class ByteBuffer
     {
-        private int _readerIndex, _writerIndex, _markReader, _markWriter;
+        private int _readerIndex, _writerIndex, _markWriter;
 
         public byte[] Buf { get; private set; }
 
@@ -23,7 +23,7 @@ namespace TALDAREN.Socket.Core
 
         public void Clear()
         {
-            _readerIndex = _writerIndex = _markReader = _markWriter = 0;
+            _readerIndex = _writerIndex = _markWriter = 0;
         }
 
         public void WriteBytes(byte[] src, int offset, int len)
@@ -42,7 +42,7 @@ namespace TALDAREN.Socket.Core
 
         public int GetMarkWriterIndex() { return _markWriter; }
 
-        public void MarkReaderIndex() { _markReader = _readerIndex; }
+        public void MarkReaderIndex() { }
 
         public byte[] ReadBytes(int len)
         {
@@ -57,7 +57,6 @@ namespace TALDAREN.Socket.Core
             Array.Copy(Buf, _readerIndex, Buf, 0, _writerIndex - _readerIndex);
             _writerIndex -= _readerIndex;
             _markWriter = Math.Max(0, _markWriter - _readerIndex);
-            _markReader = Math.Max(0, _markReader - _readerIndex);
             _readerIndex = 0;
         }
     }
