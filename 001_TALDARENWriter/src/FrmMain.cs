@@ -111,7 +111,7 @@ namespace TALDAREN.Writer
                 BeginInvoke(new Action<int>(UpdateProgressBar), value);
                 return;
             }
-            pbProgress.Value = Math.Max(pbProgress.Minimum, Math.Min(pbProgress.Maximum, value));
+            pbProgress.Value = value;
         }
 
         /// <summary>
