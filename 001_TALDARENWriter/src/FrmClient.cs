@@ -39,6 +39,11 @@ namespace TALDAREN.Writer
             Controls.AddRange(new Control[] { txtLog, pbProgress, panel });
             btnConnect.Click += (s, e) =>
             {
+                if (!ushort.TryParse(txtServerPort.Text, out _))
+                {
+                    OnMessageReceive("请检查服务器端口！");
+                    return;
+                }
                 btnConnect.Enabled = false;
                 _contract = new ClientContract(this, rbRemote.Checked ? ClientType.RemoteWriterClient : ClientType.LocalWriterClient);
                 _contract.SyncConnectToServer();
@@ -54,9 +59,13 @@ namespace TALDAREN.Writer
                 {
                     _contract.UnbindRemoteClient();
                 }
+                else if (uint.TryParse(txtRemoteID.Text, out uint remoteID))
+                {
+                    _contract.BindRemoteClient(remoteID);
+                }
                 else
                 {
-                    _contract.BindRemoteClient(uint.Parse(txtRemoteID.Text));
+                    OnMessageReceive("请检查远程ID！");
                 }
             };
             btnWrite.Click += (s, e) => Execute(true);
@@ -127,9 +136,9 @@ namespace TALDAREN.Writer
 
         public void SetBtnBindState(bool isBind)
         {
+            _isBind = isBind;
             UI(() =>
             {
-                _isBind = isBind;
                 btnBind.Text = isBind ? "解绑" : "绑定";
                 SetRunningState(isBind);
             });
