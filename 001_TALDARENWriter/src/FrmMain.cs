@@ -37,7 +37,7 @@ namespace TALDAREN.Writer
             Controls.Add(status);
             MainMenuStrip = menu;
 
-            // 启动画面与烧录器类型选择在 WriterPro 程序集中
+            // 启动画面与烧录器类型选择在 WriterPro 程序集中（宿主程序不是 WriterPro 时没有这两步）
             Form startupPage = CreateEntryForm("StartupPage");
             if (startupPage != null)
             {
