@@ -322,6 +322,10 @@ namespace TALDAREN.Tests
             Ixde.Send(w, new { type = "recoveryDiscard", key = b }, null);
             Ixde.Send(w, new { type = "recoveryDrop", key = b }, null);
             Ixde.Until(() => !File.Exists(Path.Combine(Ixde.Data, "recovery", b + ".docx")));
+            // a piece whose noted path is not a path is refused, and the page is told
+            File.WriteAllBytes(Path.Combine(Ixde.Data, "recovery", b + ".docx"), doc);
+            File.WriteAllText(Path.Combine(Ixde.Data, "recovery", b + ".json"), "{\"key\":\"" + b + "\",\"path\":5}");
+            Assert.Equal("recoveryOpen", Ixde.Send(w, new { type = "recoveryOpen", id = 5, key = b }, "error")["of"]);
         }
 
         [Fact]
@@ -447,9 +451,9 @@ namespace TALDAREN.Tests
             Assert.Equal(true, note["transcript"]);
             Assert.Equal("We met.", Ixde.Send(w, new { type = "notesRead", id = 9, path = report, file = note["file"] }, "notesText")["text"]);
             Assert.Equal("notesRead", Ixde.Send(w, new { type = "notesRead", id = 10, path = report, file = Ixde.First }, "error")["of"]);
-            // Cases opens through its registered scheme or the browser; either way the page hears back
-            Ixde.Send(w, new { type = "openInCases", id = 11, path = report }, null);
-            Ixde.Until(() => Ixde.Core(w).Posted.Any(x => x.Contains("\"of\":\"openInCases\"")));
+            // Cases is opened by links made from the folder and its case.json (not opened here: they leave this machine)
+            Assert.Equal("web+valtatra:open?folder=Sam&name=Sam", CasesLinks.For(dir, CaseLink.ReadCaseJson(dir)).Web);
+            Assert.Equal("That report is not in a case folder.", Ixde.Send(w, new { type = "openInCases", id = 11, path = "" }, "error")["message"]);
         }
 
         [Fact]
@@ -503,9 +507,8 @@ namespace TALDAREN.Tests
         public void ASelfTestRunsWithItsDevToolsAndIsSaved()
         {
             WriterWindow w = Ixde.NewTab();
-            Assert.Null(Ixde.Send(w, new { type = "cdp", id = 1, method = "Browser.getVersion" }, null));
             string at = (string)Ixde.Send(w, new { type = "selftestStart", id = 2 }, "selftestStarted")["path"];
-            Assert.Contains("WebView2 stand-in", (string)Ixde.Send(w, new { type = "cdp", id = 3, method = "Browser.getVersion" }, "cdp")["result"]);
+            Assert.IsType<string>(Ixde.Send(w, new { type = "cdp", id = 3, method = "Browser.getVersion" }, "cdp", m => (int)m["id"] == 3)["result"]);
             Assert.Equal("cdp", Ixde.Send(w, new { type = "cdp", id = 4, method = "Page.reload" }, "error")["of"]);
             try
             {

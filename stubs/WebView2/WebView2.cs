@@ -1,5 +1,6 @@
 // Stand-in for Microsoft Edge WebView2 (Microsoft.Web.WebView2.Core and .WinForms), which needs Edge
-// and its native loader and so cannot run here. Only the members IxdeTec calls. No page script runs:
+// and its native loader and so cannot run here. Only the members IxdeTec calls. No page script runs
+// (there is no script engine, so ExecuteScriptAsync answers "null", Edge's answer for no value):
 // Navigate resolves the address through the virtual host mappings and raises the navigation events,
 // PostWebMessageAsJson keeps what the host posted (Posted), and RaiseWebMessage delivers a message
 // on the window's thread as the page's chrome.webview.postMessage would.
@@ -38,9 +39,6 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2Environment
     {
-        public string UserDataFolder { get; private set; }
-        public CoreWebView2EnvironmentOptions Options { get; private set; }
-
         // The "runtime" is this assembly; its version is the one reported.
         public static string GetAvailableBrowserVersionString(string browserExecutableFolder = null, CoreWebView2EnvironmentOptions options = null)
         {
@@ -50,7 +48,7 @@ namespace Microsoft.Web.WebView2.Core
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null, CoreWebView2EnvironmentOptions options = null)
         {
             if (!string.IsNullOrEmpty(userDataFolder)) Directory.CreateDirectory(userDataFolder);
-            return Task.FromResult(new CoreWebView2Environment { UserDataFolder = userDataFolder, Options = options ?? new CoreWebView2EnvironmentOptions() });
+            return Task.FromResult(new CoreWebView2Environment());
         }
 
         public CoreWebView2PrintSettings CreatePrintSettings() { return new CoreWebView2PrintSettings(); }
@@ -95,7 +93,8 @@ namespace Microsoft.Web.WebView2.Core
         public double PageHeight { get; set; } = 11;
     }
 
-    public class CoreWebView2Deferral { public bool Completed; public void Complete() { Completed = true; } }
+    // Nothing waits on a new-window request here, so completing it has nothing to release.
+    public class CoreWebView2Deferral { public void Complete() { } }
 
     public class CoreWebView2NavigationStartingEventArgs : EventArgs
     {
@@ -104,8 +103,8 @@ namespace Microsoft.Web.WebView2.Core
         public bool IsRedirected { get; internal set; }
         public bool Cancel { get; set; }
     }
-    public class CoreWebView2NavigationCompletedEventArgs : EventArgs { public bool IsSuccess { get; internal set; } }
-    public class CoreWebView2SourceChangedEventArgs : EventArgs { public bool IsNewDocument { get; internal set; } }
+    public class CoreWebView2NavigationCompletedEventArgs : EventArgs { }
+    public class CoreWebView2SourceChangedEventArgs : EventArgs { }
     public class CoreWebView2NewWindowRequestedEventArgs : EventArgs
     {
         public string Uri { get; internal set; }
@@ -125,15 +124,7 @@ namespace Microsoft.Web.WebView2.Core
     }
     public class CoreWebView2WebMessageReceivedEventArgs : EventArgs
     {
-        public string Source { get; internal set; }
         public string WebMessageAsJson { get; internal set; }
-        // A message posted as a plain string comes back as that string; anything else is refused.
-        public string TryGetWebMessageAsString()
-        {
-            string j = (WebMessageAsJson ?? string.Empty).Trim();
-            if (j.Length < 2 || j[0] != '"') throw new ArgumentException("The message is not a string.");
-            return Regex.Unescape(j.Substring(1, j.Length - 2));
-        }
     }
     public class CoreWebView2AcceleratorKeyPressedEventArgs : EventArgs
     {
@@ -221,12 +212,12 @@ namespace Microsoft.Web.WebView2.Core
                 bool ok = file != null && File.Exists(file);
                 Source = uri;
                 if (add) { history.Add(uri); HistoryChanged?.Invoke(this, null); }
-                SourceChanged?.Invoke(this, new CoreWebView2SourceChangedEventArgs { IsNewDocument = true });
+                SourceChanged?.Invoke(this, new CoreWebView2SourceChangedEventArgs());
                 Match t = ok ? Regex.Match(File.ReadAllText(file), @"<title>(.*?)</title>", RegexOptions.Singleline | RegexOptions.IgnoreCase) : Match.Empty;
                 DocumentTitle = t.Success ? t.Groups[1].Value.Trim() : uri;
                 DocumentTitleChanged?.Invoke(this, null);
                 Changed?.Invoke();
-                NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs { IsSuccess = ok });
+                NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs());
             });
         }
 
@@ -240,13 +231,14 @@ namespace Microsoft.Web.WebView2.Core
             HistoryChanged?.Invoke(this, null);
         }
 
-        // No script engine: every script evaluates to nothing, which Edge reports as "null".
+        // No script engine: every script evaluates to nothing, which Edge reports as "null" (see the top).
         public Task<string> ExecuteScriptAsync(string javaScript) { return Task.FromResult("null"); }
 
         public Task<string> CallDevToolsProtocolMethodAsync(string methodName, string parametersAsJson)
         {
+            // The one method answered: the product with this runtime's version (IxdeTec hands it to the page unread).
             if (methodName == "Browser.getVersion")
-                return Task.FromResult("{\"product\":\"WebView2 stand-in\",\"protocolVersion\":\"1.3\",\"revision\":\"\",\"userAgent\":\"\",\"jsVersion\":\"\",\"version\":\"" + CoreWebView2Environment.GetAvailableBrowserVersionString() + "\"}");
+                return Task.FromResult("{\"product\":\"WebView2/" + CoreWebView2Environment.GetAvailableBrowserVersionString() + "\"}");
             var t = new TaskCompletionSource<string>();
             t.SetException(new NotSupportedException("The DevTools method " + methodName + " is not available in the WebView2 stand-in."));
             return t.Task;
@@ -296,7 +288,7 @@ namespace Microsoft.Web.WebView2.Core
         public void RaiseWebMessage(string webMessageAsJson)
         {
             if (!Settings.IsWebMessageEnabled) return;
-            OnUi(delegate { WebMessageReceived?.Invoke(this, new CoreWebView2WebMessageReceivedEventArgs { Source = Source, WebMessageAsJson = webMessageAsJson }); });
+            OnUi(delegate { WebMessageReceived?.Invoke(this, new CoreWebView2WebMessageReceivedEventArgs { WebMessageAsJson = webMessageAsJson }); });
         }
     }
 }
@@ -313,7 +305,6 @@ namespace Microsoft.Web.WebView2.WinForms
         public CoreWebView2 CoreWebView2 { get { return _coreWebView2Controller == null ? null : _coreWebView2Controller.CoreWebView2; } }
         public double ZoomFactor { get; set; } = 1.0;
         public Color DefaultBackgroundColor { get { return BackColor; } set { BackColor = value; } }
-        public event EventHandler<EventArgs> CoreWebView2InitializationCompleted;
 
         public Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null, CoreWebView2ControllerOptions controllerOptions = null)
         {
@@ -323,7 +314,6 @@ namespace Microsoft.Web.WebView2.WinForms
                 var core = new CoreWebView2(environment, controllerOptions, this);
                 core.Changed = delegate { if (IsHandleCreated && !IsDisposed) BeginInvoke(new Action(Invalidate)); };
                 _coreWebView2Controller = new CoreWebView2Controller { CoreWebView2 = core };
-                CoreWebView2InitializationCompleted?.Invoke(this, EventArgs.Empty);
             }
             return Task.FromResult(0);
         }

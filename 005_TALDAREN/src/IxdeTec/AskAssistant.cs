@@ -9,10 +9,12 @@ namespace IxdeTec
         // Sign-in hosts any of them may pass through.
         public static readonly string[] CommonSignIn = { "login.microsoftonline.com", "login.live.com", "appleid.apple.com", "github.com" };
 
-        public string Id, Profile, Start, NewChat, Login;
+        public string Id, Start, NewChat, Login;
         public string[] Own, Auth, Boxes, Sends;
         // Own hosts match only exactly, not their subdomains.
         public bool Exact;
+        // Each keeps its sign-in in a browser profile of its own.
+        public string Profile { get { return "ask-" + Id; } }
 
         static readonly AskAssistant[] Known = {
             new AskAssistant { Id = "chatgpt", Own = new[] { "chatgpt.com" }, Auth = new[] { "auth.openai.com", "openai.com" },
@@ -34,11 +36,11 @@ namespace IxdeTec
         {
             if (string.IsNullOrEmpty(id)) id = Known[0].Id;
             foreach (AskAssistant a in Known)
-                if (a.Id == id) { a.Profile = "ask-" + a.Id; return a; }
+                if (a.Id == id) return a;
             Uri u;
             if (id != "other" || !Uri.TryCreate(url ?? string.Empty, UriKind.Absolute, out u) || u.Scheme != Uri.UriSchemeHttps || !u.IsDefaultPort) return null;
             return new AskAssistant { Id = "other", Own = new[] { u.Host.ToLowerInvariant() }, Auth = new string[0], Exact = true,
-                Start = u.AbsoluteUri, NewChat = u.AbsoluteUri, Login = u.AbsoluteUri, Profile = "ask-other", Boxes = new string[0], Sends = new string[0] };
+                Start = u.AbsoluteUri, NewChat = u.AbsoluteUri, Login = u.AbsoluteUri, Boxes = new string[0], Sends = new string[0] };
         }
     }
 }

@@ -11,7 +11,6 @@ namespace IxdeTec
     public static class CaseNotes
     {
         static readonly string[] Kinds = { ".txt", ".md", ".docx" };
-        const int MaxText = 2 * 1024 * 1024;
 
         // The folder's notes, two levels deep, newest first, the report itself left out.
         public static List<object> List(string folder, string report)
@@ -23,7 +22,6 @@ namespace IxdeTec
             List<object> items = new List<object>();
             foreach (FileInfo f in found)
             {
-                if (items.Count == 200) break;
                 string rel = f.DirectoryName.Length > folder.TrimEnd('\\', '/').Length ? f.DirectoryName.Substring(folder.TrimEnd('\\', '/').Length + 1) : string.Empty;
                 items.Add(Msg.Of("note", "file", f.FullName, "name", f.Name, "folder", rel, "modified", Native.Iso(f.LastWriteTime), "size", f.Length, "transcript", IsTranscript(f.Name)));
             }
@@ -33,10 +31,9 @@ namespace IxdeTec
         static void Walk(DirectoryInfo d, int depth, List<FileInfo> found)
         {
             foreach (FileInfo f in d.GetFiles())
-                if (!f.Name.StartsWith("~$") && !f.Name.StartsWith(".") && Array.IndexOf(Kinds, f.Extension.ToLowerInvariant()) >= 0) found.Add(f);
+                if (Array.IndexOf(Kinds, f.Extension.ToLowerInvariant()) >= 0) found.Add(f);
             if (depth < 1)
-                foreach (DirectoryInfo s in d.GetDirectories())
-                    if (!s.Name.StartsWith(".") && !s.Name.StartsWith("_")) Walk(s, depth + 1, found);
+                foreach (DirectoryInfo s in d.GetDirectories()) Walk(s, depth + 1, found);
         }
 
         // Whether the file lies inside the folder (not beside it, nor reached through "..").
@@ -47,10 +44,9 @@ namespace IxdeTec
             catch { return false; }
         }
 
-        // The note's words: a text file as written, a Word file paragraph by paragraph; at most 2 MB.
+        // The note's words: a text file as written, a Word file paragraph by paragraph.
         public static string Text(string file)
         {
-            string s;
             if (file.EndsWith(".docx", StringComparison.OrdinalIgnoreCase))
             {
                 byte[] docx = Files.ReadAll(file);
@@ -62,19 +58,11 @@ namespace IxdeTec
                     foreach (Match t in Regex.Matches(p.Value, @"<w:t(?: [^>]*)?>([^<]*)</w:t>|<w:tab/>|<w:br/>"))
                         b.Append(t.Groups[1].Success ? System.Net.WebUtility.HtmlDecode(t.Groups[1].Value) : t.Value == "<w:tab/>" ? "\t" : "\n");
                     b.Append('\n');
-                    if (b.Length > MaxText) break;
                 }
-                s = b.ToString();
+                return b.ToString();
             }
-            else
-            {
-                using (StreamReader r = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.UTF8, true))
-                {
-                    char[] buf = new char[MaxText];
-                    s = new string(buf, 0, r.ReadBlock(buf, 0, buf.Length));
-                }
-            }
-            return s.Length > MaxText ? s.Substring(0, MaxText) : s;
+            using (StreamReader r = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.UTF8, true))
+                return r.ReadToEnd();
         }
 
         public static bool IsTranscript(string name)

@@ -85,7 +85,7 @@ namespace IxdeTec
             lock (gate)
             {
                 Load();
-                if (sub == "marks") ReloadMarks();
+                ReloadMarks();
                 Dictionary<string, object> d = Sub(sub);
                 string full = Path.GetFullPath(path);
                 string key = full.ToLowerInvariant();

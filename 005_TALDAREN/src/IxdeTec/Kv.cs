@@ -11,7 +11,6 @@ namespace IxdeTec
     // beside the settings. A null value removes the key.
     public static class Kv
     {
-        const int MaxValue = 256 * 1024;
         static readonly Regex KeyForm = new Regex(@"^[A-Za-z0-9][A-Za-z0-9._-]{0,79}$");
         static readonly JavaScriptSerializer json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
         static readonly object gate = new object();
@@ -37,7 +36,6 @@ namespace IxdeTec
         {
             string bad = CheckKey(key);
             if (bad != null) return bad;
-            if (value != null && json.Serialize(value).Length > MaxValue) return "That value is too large to keep.";
             lock (gate)
             {
                 try

@@ -23,7 +23,6 @@ namespace IxdeTec
 
         public static void Keep(string key, string name, string path, int words, byte[] data)
         {
-            if (!ValidKey(key)) return;
             lock (gate)
             {
                 try

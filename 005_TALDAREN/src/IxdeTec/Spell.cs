@@ -6,13 +6,12 @@ using WeCantSpell.Hunspell;
 
 namespace IxdeTec
 {
-    // One word checked against the Hunspell dictionary of its language (a copy in the data folder's
-    // spelling folder, else the system's), with the words the person added kept beside it.
+    // One word checked against the Hunspell dictionary of its language in the data folder's spelling
+    // folder, with the words the person added kept beside it.
     public static class Spell
     {
         static readonly Dictionary<string, WordList> lists = new Dictionary<string, WordList>();
         static readonly object gate = new object();
-        static readonly string[] SystemDirs = { "/usr/share/hunspell", "/usr/share/myspell" };
 
         static string Tag(string lang) { return WebProfile.Clean(new[] { lang })[0]; }
         static string UserFile(string lang) { return Path.Combine(Native.SubDir("spelling"), Tag(lang) + ".user.txt"); }
@@ -24,14 +23,10 @@ namespace IxdeTec
             {
                 WordList w;
                 if (lists.TryGetValue(tag, out w)) return w;
-                string file = tag.Replace('-', '_') + ".dic";
-                foreach (string dir in new[] { Native.SubDir("spelling") }.Concat(SystemDirs))
-                    if (File.Exists(Path.Combine(dir, file)))
-                    {
-                        try { w = WordList.CreateFromFiles(Path.Combine(dir, file)); }
-                        catch (Exception e) { Native.Log("Spelling dictionary " + tag + " not read: " + e.Message); }
-                        break;
-                    }
+                string file = Path.Combine(Native.SubDir("spelling"), tag.Replace('-', '_') + ".dic");
+                if (File.Exists(file))
+                    try { w = WordList.CreateFromFiles(file); }
+                    catch (Exception e) { Native.Log("Spelling dictionary " + tag + " not read: " + e.Message); }
                 if (w == null) Native.Log("No spelling dictionary for " + tag);
                 lists[tag] = w;
                 return w;
@@ -58,7 +53,7 @@ namespace IxdeTec
         public static bool Add(string word, string lang)
         {
             word = (word ?? string.Empty).Trim();
-            if (word.Length == 0 || word.Length > 64 || word.Any(char.IsWhiteSpace)) return false;
+            if (word.Length == 0) return false;
             try
             {
                 lock (gate) if (!Added(word, lang)) File.AppendAllLines(UserFile(lang), new[] { word });

@@ -80,7 +80,10 @@ namespace IxdeTec
             {
                 Thread.Sleep(5000);
                 int n = (Settings.LockIfPlain() ? 1 : 0) + Versions.LockPlainFiles();
-                n += LockFile(Path.Combine(Native.DataDir, "desk.json")) ? 1 : 0;
+                // The desk goes through its own store, under its lock and mutex.
+                string desk = Path.Combine(Native.DataDir, "desk.json");
+                try { if (File.Exists(desk) && !IsLocked(Files.ReadAll(desk))) { DeskStore.Load(); DeskStore.ReloadMarks(); DeskStore.Save(); n++; } }
+                catch (Exception e) { Native.Log("Not locked: desk.json " + e.Message); }
                 if (n > 0) Native.Log("Locked " + n + " plain file(s)");
             });
             t.IsBackground = true;

@@ -278,10 +278,11 @@ namespace IxdeTec {
     public static void Set(string key, object value) {
       Update(delegate(Dictionary<string, object> d) { d[key] = value; });
     }
-    // A value read back from the settings (a recovered piece's path) is used only when it is a path or nothing.
-    public static void Validate(object value, Action then) {
-      if (value == null || value is string) then();
-      else Native.Log("Settings value refused: " + value.GetType().Name);
+    // A recovered piece's noted path is used only when it is a path or nothing; false when refused.
+    public static bool Validate(object value, Action then) {
+      if (value == null || value is string) { then(); return true; }
+      Native.Log("Recovered path refused: " + value.GetType().Name);
+      return false;
     }
     public static string LastFolder() {
       string f = Str("lastFolder", string.Empty);

@@ -481,7 +481,7 @@ namespace IxdeTec {
                         // The piece is discarded once taken, so it is not offered again after
                         // being opened.
                         Recovery.Discard(key);
-                        Settings.Validate(item["path"], delegate {
+                        if (!Settings.Validate(item["path"], delegate {
                             OpenItem that = new OpenItem("openBytes");
                             that.fields["b64"] = Convert.ToBase64String(data);
                             that.fields["name"] = String.IsNullOrEmpty(name) ? "Recovered document.docx" : name;
@@ -492,7 +492,7 @@ namespace IxdeTec {
                             that.fields["recovered"] = true;
                             that.Then = delegate { PostLater(Msg.Of("recoveryOpened", "id", id)); };
                             PostLater(that.Message);
-                        });
+                        })) PostLater(Msg.Of("error", "of", "recoveryOpen", "id", id, "message", "The unsaved work could not be recovered."));
                     });
                     return true;
                 }

@@ -11,7 +11,6 @@ namespace IxdeTec
         public class Entry
         {
             public string Name;
-            public long Length;
         }
 
         // The package's parts in order, or null when it is not a readable zip.
@@ -21,7 +20,7 @@ namespace IxdeTec
             {
                 List<Entry> list = new List<Entry>();
                 using (ZipArchive z = new ZipArchive(new MemoryStream(docx), ZipArchiveMode.Read))
-                    foreach (ZipArchiveEntry e in z.Entries) list.Add(new Entry { Name = e.FullName, Length = e.Length });
+                    foreach (ZipArchiveEntry e in z.Entries) list.Add(new Entry { Name = e.FullName });
                 return list;
             }
             catch (Exception e) when (e is InvalidDataException || e is IOException || e is ArgumentException) { return null; }
