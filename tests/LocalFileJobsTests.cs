@@ -258,6 +258,36 @@ namespace TALDAREN.Tests
         }
 
         [Fact]
+        public void RollingCodeStartValueStepAndDataRules()
+        {
+            using (var c = new Chip(McuSeriesType.ARM))
+            {
+                c.Cfg<CheckBox>("cbRoll2").Checked = true;
+                c.Cfg<ComboBox>("cmbBytes_2").SelectedIndex = 0;
+                TabPage rc2 = c.Cfg<TabPage>("tpRc2Config");
+                ((TabControl)rc2.Parent).SelectedTab = rc2;
+                Application.DoEvents();
+                TextBox start = c.Cfg<TextBox>("tbStartValue_2_1");
+                start.Focus();                                                // only what the user types is checked
+                start.Text = "200";                                           // 1 byte holds 0..255, as for rolling code 1
+                Assert.Equal(new object[] { "C8", Color.White }, new object[] { c.Cfg<TextBox>("tbStartValue_2").Text, start.BackColor });
+                start.Text = "256";
+                Assert.Equal(Color.Red, start.BackColor);
+
+                TextBox step = c.Cfg<TextBox>("tbStep_1");                   // the step's value must stay in 1..255
+                step.Text = "300";
+                Assert.Equal(Color.Red, step.BackColor);
+                Assert.Contains("值超出合理范围，请重新输入！", c.Log);
+                step.Text = "255";
+                Assert.Equal(Color.White, step.BackColor);
+
+                c.Cfg<TextBox>("tbStartValue_1").Text = "00 00 00 2A ";      // a trailing space in the data, as in the addresses
+                c.Editor.FrmConfig.UpdateConfigurationParam();
+                Assert.Equal(new byte[] { 0x2A, 0, 0, 0 }, Global.ConfigurationPara[McuSeriesType.ARM].Rcode1Datas.Datas);
+            }
+        }
+
+        [Fact]
         public void W6_HexEditorPagesOpenEditFillAndSave()
         {
             using (var c = new Chip(McuSeriesType.MCU51))                     // T51F3201: ROM 8192, EE 512

@@ -425,7 +425,7 @@ namespace TALDAREN.Writer
             // 
             resources.ApplyResources(this.tbStep_1, "tbStep_1");
             this.tbStep_1.Name = "tbStep_1";
-            this.tbStep_1.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.tbStep_KeyPress);
+            this.tbStep_1.TextChanged += new System.EventHandler(this.tbStep_TextChanged);
             this.tbStep_1.MouseHover += new System.EventHandler(this.tbStep_MouseHover);
             // 
             // label5
@@ -491,7 +491,7 @@ namespace TALDAREN.Writer
             // 
             resources.ApplyResources(this.tbStep_2, "tbStep_2");
             this.tbStep_2.Name = "tbStep_2";
-            this.tbStep_2.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.tbStep_KeyPress);
+            this.tbStep_2.TextChanged += new System.EventHandler(this.tbStep_TextChanged);
             this.tbStep_2.MouseHover += new System.EventHandler(this.tbStep_MouseHover);
             // 
             // label7

@@ -532,10 +532,10 @@ namespace TALDAREN.Writer
                 tbStartValue_2_1.Text = "0";
             }
         }
-        // 滚码步长按键事件，检查输入字符范围
-        private void tbStep_KeyPress(object sender, KeyPressEventArgs e)
+        // 滚码步长改变事件，检查步长值范围(1~255)
+        private void tbStep_TextChanged(object sender, EventArgs e)
         {
-            if (e.KeyChar < 1 || e.KeyChar > 255)
+            if (!int.TryParse((sender as TextBox).Text, out int step) || step < 1 || step > 255)
             {
                 LogAppend("值超出合理范围，请重新输入！", Color.Red);
                 (sender as TextBox).BackColor = Color.Red;
@@ -644,10 +644,9 @@ namespace TALDAREN.Writer
                     {
                         int length = cmbBytes_2.SelectedIndex + 1;
                         uint num = System.Convert.ToUInt32(tbStartValue_2_1.Text);
-                        // The bound here is 2^(8n-1) inclusive. For example, with 1 byte the
-                        // values 0..128 are accepted, unlike rolling code 1's 0..255.
-                        uint maxValue = 1u << (8 * length - 1);
-                        if (num > maxValue)
+                        // The value must fit in the chosen byte count, as for rolling code 1: under 2^(8n).
+                        ulong maxValue = 1UL << (8 * length);
+                        if (num >= maxValue)
                         {
                             LogAppend("输入值超出范围，请重新输入！", Color.Red);
                             tbStartValue_2_1.BackColor = Color.Red;

@@ -105,8 +105,7 @@ namespace TALDAREN.Writer
             }
 
             dataItems = null;
-            // datas is not trimmed, unlike addresses, so a leading or trailing space makes ToByte
-            // throw.
+            datas = datas.Trim();
             dataItems = datas.Split(' ');
             _datas.Clear();
 
