@@ -123,14 +123,17 @@ namespace TALDAREN.Tests
                 Func<string, Action> button = name => ((Button)cfg.Controls.Find(name, true).Single()).PerformClick;
                 RichTextBox log = Get<RichTextBox>(cfg, "rtbLog");
                 Get<ComboBox>(cfg, "cmbTarImg").SelectedIndex = 3;
-                Get<TextBox>(cfg, "tbAnnotation").Text = "W8 镜像";
+                Get<TextBox>(cfg, "tbAnnotation").Text = "烧写器镜像注释十个字";     // 20 bytes in GB2312, the whole field
                 Get<TextBox>(cfg, "tbProgramCount").Text = "100";
+                ComboBox power = Get<ComboBox>(cfg, "cmbOutPower");
+                power.SelectedIndex = power.Items.Count - 1;                       // 不供电: list position 3, Global.POWER index 4
+                byte option2 = Convert.ToByte(Get<Label>(cfg, "lbWrCfgValue").Text.Split('=')[1].Substring(6, 2), 16);
                 Run(button("btnEraseAll"), log, "擦除所有烧录位信息完毕");
 
                 Run(button("btnWriteData"), log, "写入指定烧录位信息完毕");
                 WriterDataProcessor data = Global.WriterData[Mcu];
                 string info = Run(button("btnReadImgInfo"), log, "读取指定烧录位信息完毕");
-                foreach (string line in new[] { "芯片名=" + data.McuInfo.Name, "镜像注释=W8 镜像", "程序校验值=" + data.CodeCRC16,
+                foreach (string line in new[] { "芯片名=" + data.McuInfo.Name, "镜像注释=烧写器镜像注释十个字", "电源输出=" + Global.POWER[(option2 & 0x30) >> 4], "程序校验值=" + data.CodeCRC16,
                     "配置校验值=" + data.ConfigCRC16, "数据校验值=" + data.DataCRC16, "OK数=0", "次数限制=100" })
                     Assert.Contains(line + "\n", info);
 
@@ -145,7 +148,7 @@ namespace TALDAREN.Tests
                 info = Run(button("btnReadImgInfo"), log, "读取指定烧录位信息完毕");
                 Assert.Contains("程序校验值=65535\n", info);
                 Assert.Contains("次数限制=4294967295\n", info);
-                Assert.DoesNotContain("W8", info);
+                Assert.DoesNotContain("烧写器", info);
 
                 SimulatedWriter.Present = false;
                 Assert.Contains(NotConnected, Run(button("btnReadImgInfo"), log, NotConnected));

@@ -54,8 +54,8 @@ namespace TALDAREN.Writer
         public override void PrintLogInfo(byte[] datas, StringBuilder log)
         {
             // Name and comment fields are zero-terminated and read with different encodings.
-            log.AppendFormat("芯片名={0}\n", this.GetAsciiString(3, 22, datas, "UTF-8"));
-            log.AppendFormat("镜像注释={0}\n", this.GetAsciiString(23, 42, datas, "gb2312"));
+            log.AppendFormat("芯片名={0}\n", this.GetAsciiString(3, 23, datas, "UTF-8"));
+            log.AppendFormat("镜像注释={0}\n", this.GetAsciiString(23, 43, datas, "gb2312"));
 
             byte tempData = datas[43];
             log.AppendFormat("校验EEPROM={0}\n", ((tempData & 0x40) >> 6) == 1 ? State.Enabled : State.Disabled);

@@ -1158,10 +1158,9 @@ namespace TALDAREN.Writer
 
                 ret = 0;
                 // WriteOption2 layout: bits 0-1 are the write method, bits 3-5 are the power index
-                // and bits 6-7 are the tail operation. Here the power is the combo index itself,
-                // while UpdateWriterOption looks the item up in Global.POWER. When the list is
-                // filtered by VDDType, the two can differ.
-                ret = (byte)cmbOutPower.Invoke(new DelegateSet.DelegateCollection.GetControlValue(() => { return (byte)cmbOutPower.SelectedIndex; }));
+                // and bits 6-7 are the tail operation. The power is the item's index in Global.POWER,
+                // as in UpdateWriterOption (the list is filtered by VDDType).
+                ret = (byte)cmbOutPower.Invoke(new DelegateSet.DelegateCollection.GetControlValue(() => { return (byte)Global.GetSelectedIndex(Global.POWER, cmbOutPower.SelectedItem as string); }));
                 ret <<= 3;
                 temp = (bool)cbWriteMethod2.Invoke(new DelegateSet.DelegateCollection.GetControlValue(() => { return cbWriteMethod2.Checked; })) ? 1 : 0;
                 // When method 2 is checked, bits 0 and 1 stay clear. Method 2 is encoded as

@@ -86,8 +86,8 @@ namespace TALDAREN.USBHid.Core
 
         public override void PrintLogInfo(byte[] datas, StringBuilder log)
         {
-            log.AppendFormat("芯片名={0}\n", GetString(3, 22, datas, "UTF-8"));
-            log.AppendFormat("镜像注释={0}\n", GetString(23, 42, datas, "gb2312"));
+            log.AppendFormat("芯片名={0}\n", GetString(3, 23, datas, "UTF-8"));
+            log.AppendFormat("镜像注释={0}\n", GetString(23, 43, datas, "gb2312"));
             log.AppendFormat("程序校验值={0}\n", GetUInt(datas, 47, 2));
             log.AppendFormat("配置校验值={0}\n", GetUInt(datas, 49, 2));
             log.AppendFormat("数据校验值={0}\n", GetUInt(datas, 51, 2));
