@@ -54,27 +54,44 @@ namespace TALDAREN.Tests
         [Fact]
         public void FirmwareFailingItsVersionCheckIsRefusedThenShippedFirmwareAndFontAreWritten()
         {
-            string good = Global.ProgDataFile2, bad = Path.Combine(Path.GetTempPath(), "program2_bad.dat");
+            string good = Global.ProgDataFile2, prog = Global.ProgDataFile, font = Global.FontDataFile;
+            string bad = Path.Combine(Path.GetTempPath(), "program2_bad.dat"), cut = Path.Combine(Path.GetTempPath(), "upgrade_cut.dat");
+            // 损坏(截短 5 字节)、无法解密的升级文件：连接时读的 program.dat 不妨碍版本显示，固件与字库升级被拒，程序继续运行
+            byte[] whole = File.ReadAllBytes(good);
+            File.WriteAllBytes(cut, whole.Take(whole.Length - 5).ToArray());
+            Global.ProgDataFile = cut;
             Global.WaferDataProcessor.StartLoadFileThread(); // FrmMain 启动时加载 data/writer.fdb
-            WithUpgradePage(page =>
+            try
             {
-                Label hardware = Ctl<Label>(page, "lbHardwareVersion");
-                PumpUntil(() => hardware.Text.Contains("Hardware version: 2"));
-                Assert.Equal("V1.25-250615", Ctl<Label>(page, "lbFileVersion").Text);
+                WithUpgradePage(page =>
+                {
+                    Label hardware = Ctl<Label>(page, "lbHardwareVersion");
+                    PumpUntil(() => hardware.Text.Contains("Hardware version: 2"));
+                    Assert.Equal("V1.25-250615", Ctl<Label>(page, "lbFileVersion").Text);
 
-                // 版本信息块无效(全 0xFF)的固件: 写入后烧录器运行的版本不是 IMAGE_UPGRADE_VER, 升级被拒
-                byte[] code = Global.DESDecrypt(good), key = Encoding.ASCII.GetBytes("TLDRN-8K");
-                for (int i = 0xD8; i < 0xDC; i++) code[i] = 0xFF;
-                using (DES des = DES.Create()) File.WriteAllBytes(bad, des.CreateEncryptor(key, key).TransformFinalBlock(code, 0, code.Length));
-                Global.ProgDataFile2 = bad;
-                try { Assert.EndsWith("程序升级失败！", Run(page, "btnProgUpgrade", "程序升级成功！", "程序升级失败！")); }
-                finally { Global.ProgDataFile2 = good; File.Delete(bad); }
+                    // 版本信息块无效(全 0xFF)的固件: 写入后烧录器运行的版本不是 IMAGE_UPGRADE_VER, 升级被拒
+                    byte[] code = Global.DESDecrypt(good), key = Encoding.ASCII.GetBytes("TLDRN-8K");
+                    for (int i = 0xD8; i < 0xDC; i++) code[i] = 0xFF;
+                    using (DES des = DES.Create()) File.WriteAllBytes(bad, des.CreateEncryptor(key, key).TransformFinalBlock(code, 0, code.Length));
+                    Global.ProgDataFile2 = bad;
+                    Assert.EndsWith("程序升级失败！", Run(page, "btnProgUpgrade", "程序升级成功！", "程序升级失败！"));
+                    Global.ProgDataFile2 = Global.FontDataFile = cut;
+                    Assert.EndsWith("程序升级失败！", Run(page, "btnProgUpgrade", "程序升级成功！", "程序升级失败！"));
+                    Assert.EndsWith("字库升级失败！", Run(page, "btnFontUpgrade", "字库升级成功！", "字库升级失败！"));
+                    Global.ProgDataFile2 = good;
+                    Global.FontDataFile = font;
 
-                Assert.EndsWith("程序升级成功！", Run(page, "btnProgUpgrade", "程序升级成功！", "程序升级失败！"));
-                Assert.EndsWith("Boot version: V1.25-250615", hardware.Text);
-                Assert.EndsWith("字库升级成功！", Run(page, "btnFontUpgrade", "字库升级成功！", "字库升级失败！"));
-                Assert.Equal("100/100", Ctl<Label>(page, "label1").Text);
-            });
+                    Assert.EndsWith("程序升级成功！", Run(page, "btnProgUpgrade", "程序升级成功！", "程序升级失败！"));
+                    Assert.EndsWith("Boot version: V1.25-250615", hardware.Text);
+                    Assert.EndsWith("字库升级成功！", Run(page, "btnFontUpgrade", "字库升级成功！", "字库升级失败！"));
+                    Assert.Equal("100/100", Ctl<Label>(page, "label1").Text);
+                });
+            }
+            finally
+            {
+                Global.ProgDataFile2 = good; Global.ProgDataFile = prog; Global.FontDataFile = font;
+                File.Delete(bad); File.Delete(cut);
+            }
         }
 
         [Fact]

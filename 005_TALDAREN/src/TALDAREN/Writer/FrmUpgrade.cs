@@ -126,7 +126,12 @@ namespace TALDAREN.Writer
             SetPosMsg(30, ""); //the process to write the font is 30%~100%
 
             // Font data goes in 64 KiB pages numbered from 0; the last page holds the remainder.
-            // Empty data writes nothing and reports success.
+            // Empty data (a file that can't be decrypted) is refused.
+            if (FontData.Length == 0)
+            {
+                SetPosMsg(0, WriterStrings.OuputFontUpgradeFail);
+                return;
+            }
             while (FontData.Length > index)
             {
                 if ((FontData.Length - index) > 65536)
@@ -458,6 +463,8 @@ namespace TALDAREN.Writer
             }
             // Bytes 208..215 are zeroed before the CRC so it is taken over zeros there. The code
             // must be at least 216 bytes long.
+            if (buff.Count < 216)
+                return false;
             for (int i = 0; i < 8; i++)
                 buff[208 + i] = 0;
 
@@ -554,6 +561,8 @@ namespace TALDAREN.Writer
             byte[] buff = Global.DESDecrypt(fileName);
 
             //crc check
+            if (buff.Length <= 0x4007)
+                return false;
             for (int i = 0; i < 8; i++)
                 buff[0x4000 + i] = 0;
 
