@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using TALDAREN.USBHid.Core;
@@ -53,18 +55,35 @@ namespace TALDAREN.Tests
         static void RemoteWriteReadAndDisconnect()
         {
             SimulatedWriter.Present = true;   // 远程端接着烧写器
-            // 本地端已打开的镜像: 3000字节ROM(两段TCP数据)，2个配置字，烧录位7
-            McuSeriesType t = McuSeriesType.PIC;
-            WriterDataProcessor wd = Global.WriterData[t] = new WriterDataProcessor(t);
-            Global.ConfigurationPara[t] = new ConfigurationParameter { ImageNumber = 7, ImageAnnotation = "远程" };
-            wd.McuInfo.Name = "RT-CHIP";
-            wd.RomDatas.AddRange(Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)));
-            wd.CfgDataProcessor.ConfigDatas.AddRange(new[] { 0x12, 0x34 });
-
-            FrmClient remote = new FrmClient(), local = new FrmClient();
+            // 本地端是 WriterPro 的主窗体(TALDAREN 芯片页与远程烧写页)；启动时的固件版本提示由计时器答复
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            Type.GetType("WriterPro.Program, WriterPro").GetMethod("ReadSystemInfoFile", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Global.ShowWinTypeList.Clear();
+            Global.ShowWinTypeList.AddRange(new[] { WindowType.TALDARENCoreWindow, WindowType.RemoteControlWindow });
+            var answer = new System.Windows.Forms.Timer { Interval = 50 };
+            answer.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()) box.DialogResult = DialogResult.OK; };
+            answer.Start();
+            var main = new FrmMain();
+            main.Show();
+            TabControl tabs = main.Controls.OfType<TabControl>().Single();
+            FrmChipDataEditor chip = (FrmChipDataEditor)tabs.TabPages[0].Controls[0];
+            FrmClient local = (FrmClient)tabs.TabPages[1].Controls[0], remote = new FrmClient(new Dictionary<McuSeriesType, FrmConfiguration>());
+            // 芯片页上: 3000字节程序(两段TCP数据)，烧录位7，20字节注释(10个汉字)
+            McuSeriesType t = McuSeriesType.TALDARENCore;
+            WriterDataProcessor wd = Global.WriterData[t];
+            for (int i = 0; i < 3000; i++) wd.RomDatas[i] = (byte)(i * 7);
+            ((ComboBox)chip.FrmConfig.Controls.Find("cmbTarImg", true)[0]).SelectedIndex = 7;
+            Find<TextBox>(chip.FrmConfig, "tbAnnotation").Text = "远程烧写镜像注释十字";
+            tabs.SelectedIndex = 1;
             remote.Show();
-            local.Show();
             Find<RadioButton>(remote, "rbRemote").Checked = true;
+            // 服务器地址不是IP: 日志提示，连接按钮仍可用
+            TextBox server = (TextBox)typeof(FrmClient).GetField("txtServerIP", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(local);
+            server.Text = "local host";
+            Find<Button>(local, "btnConnect").PerformClick();
+            WaitFor(() => Find<TextBox>(local, "txtLog").Text.Contains("请检查服务器地址！"));
+            Assert.True(Find<Button>(local, "btnConnect").Enabled);
+            server.Text = "127.0.0.1";
             Find<Button>(remote, "btnConnect").PerformClick();
             WaitFor(() => Find<Label>(remote, "lblClientID").Text != "ID: 0");
             Find<Button>(local, "btnConnect").PerformClick();
@@ -94,15 +113,16 @@ namespace TALDAREN.Tests
 
             read.PerformClick();
             WaitFor(() => log().Contains("读取指定烧录位信息完毕") && read.Enabled);
-            Assert.Contains("芯片名=RT-CHIP", log());
-            Assert.Contains("镜像注释=远程", log());
+            Assert.Contains("芯片名=" + wd.McuInfo.Name, log());
+            Assert.Contains("镜像注释=远程烧写镜像注释十字\n", log());
             Assert.DoesNotContain("失败", log());
 
             Find<Button>(remote, "btnDisconnect").PerformClick();
             WaitFor(() => log().Contains("烧写异常: 远程绑定的客户端已断开!") && bind.Text == "绑定" && !write.Enabled);
             Find<Button>(local, "btnDisconnect").PerformClick();
             remote.Close();
-            local.Close();
+            main.Close();
+            answer.Dispose();
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using TALDAREN.Socket.Core;
 using TALDAREN.Writer.Properties;
@@ -13,6 +15,7 @@ namespace TALDAREN.Writer
     {
         private ClientContract _contract;
         private bool _isBind;
+        private Dictionary<McuSeriesType, FrmConfiguration> _chipPages;
         private TextBox txtServerIP = new TextBox(), txtServerPort = new TextBox { Width = 60 }, txtRemoteID = new TextBox { Name = "txtRemoteID", Width = 60 };
         private TextBox txtLog = new TextBox { Name = "txtLog", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
         private ComboBox cmbMcuType = new ComboBox { Name = "cmbMcuType", DropDownStyle = ComboBoxStyle.DropDownList };
@@ -22,8 +25,10 @@ namespace TALDAREN.Writer
         private Label lblClientID = new Label { Name = "lblClientID", Text = "ID: 0", AutoSize = true }, lblStatus = new Label { Text = "未连接", AutoSize = true };
         private ProgressBar pbProgress = new ProgressBar { Dock = DockStyle.Bottom };
 
-        public FrmClient()
+        /// <param name="chipPages">FrmMain 创建的各系列芯片配置页，远程烧写/读取前由它刷新参数</param>
+        public FrmClient(Dictionary<McuSeriesType, FrmConfiguration> chipPages)
         {
+            _chipPages = chipPages;
             Text = WriterStrings.RemoteWinName;
             txtServerIP.Text = Settings.Default.ServerIP;
             txtServerPort.Text = Settings.Default.ServerPort.ToString();
@@ -39,6 +44,11 @@ namespace TALDAREN.Writer
             Controls.AddRange(new Control[] { txtLog, pbProgress, panel });
             btnConnect.Click += (s, e) =>
             {
+                if (!IPAddress.TryParse(txtServerIP.Text, out _))
+                {
+                    OnMessageReceive("请检查服务器地址！");
+                    return;
+                }
                 if (!ushort.TryParse(txtServerPort.Text, out _))
                 {
                     OnMessageReceive("请检查服务器端口！");
@@ -80,6 +90,8 @@ namespace TALDAREN.Writer
         {
             SetRunningState(false);
             _contract.McuType = (McuSeriesType)cmbMcuType.SelectedItem;
+            // 命令由 Global.ConfigurationPara 生成，先取该系列芯片页上的当前设置(烧录位、注释、选项)
+            _chipPages[_contract.McuType].UpdateConfigurationParam();
             if (isWrite)
             {
                 _contract.SyncExecuteWrite();

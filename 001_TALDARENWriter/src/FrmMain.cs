@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -21,6 +22,8 @@ namespace TALDAREN.Writer
         private ToolStripProgressBar pbProgress = new ToolStripProgressBar { Width = 300 };
         private ToolStripStatusLabel lbWriterInfo = new ToolStripStatusLabel();
         private bool _started;
+        // 各系列芯片页的配置窗体，交给远程烧写窗体
+        private Dictionary<McuSeriesType, FrmConfiguration> _chipPages = new Dictionary<McuSeriesType, FrmConfiguration>();
 
         public FrmMain()
         {
@@ -58,11 +61,11 @@ namespace TALDAREN.Writer
             {
                 switch (type)
                 {
-                    case WindowType.TALDARENCoreWindow: AddTab(WriterStrings.TaldarenWindowName, new FrmChipDataEditor(McuSeriesType.TALDARENCore)); break;
-                    case WindowType.Mcu51Window: AddTab(WriterStrings.Mcu51WinName, new FrmChipDataEditor(McuSeriesType.MCU51)); break;
-                    case WindowType.ARMCoreWindow: AddTab(WriterStrings.ARMWinName, new FrmChipDataEditor(McuSeriesType.ARM)); break;
+                    case WindowType.TALDARENCoreWindow: AddChipTab(WriterStrings.TaldarenWindowName, McuSeriesType.TALDARENCore); break;
+                    case WindowType.Mcu51Window: AddChipTab(WriterStrings.Mcu51WinName, McuSeriesType.MCU51); break;
+                    case WindowType.ARMCoreWindow: AddChipTab(WriterStrings.ARMWinName, McuSeriesType.ARM); break;
                     case WindowType.UpgradeWindow: AddTab(WriterStrings.UpgradeWinName, new FrmUpgrade()); break;
-                    case WindowType.RemoteControlWindow: AddTab(WriterStrings.RemoteWinName, new FrmClient()); break;
+                    case WindowType.RemoteControlWindow: AddTab(WriterStrings.RemoteWinName, new FrmClient(_chipPages)); break;
                 }
             }
 
@@ -102,6 +105,13 @@ namespace TALDAREN.Writer
             TabPage page = new TabPage(text);
             tcMain.TabPages.Add(page);
             AddFormToTabPage(page, form);
+        }
+
+        private void AddChipTab(string text, McuSeriesType type)
+        {
+            FrmChipDataEditor editor = new FrmChipDataEditor(type);
+            _chipPages[type] = editor.FrmConfig;
+            AddTab(text, editor);
         }
 
         private void UpdateProgressBar(int value)
