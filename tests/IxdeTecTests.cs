@@ -415,6 +415,7 @@ namespace TALDAREN.Tests
             WriterWindow w = Ixde.NewTab();
             string p = Ixde.Docx("Desk report.docx", "Report");
             Ixde.Send(w, new { type = "openPath", path = p }, "file");
+            Assert.Null(Ixde.Send(w, new { type = "deskMarkGet", id = 0, path = p }, "ok", m => (string)m["of"] == "deskMarkGet")["mark"]);
             Ixde.Send(w, new { type = "deskMark", id = 1, path = p, set = new { kind = "mine", colour = "green" } }, "ok");
             Dictionary<string, object> mark = (Dictionary<string, object>)Ixde.Send(w, new { type = "deskMarkGet", id = 2, path = p }, "ok")["mark"];
             Assert.Equal(new object[] { "green", p }, new[] { mark["colour"], mark["path"] });

@@ -82,7 +82,7 @@ public partial class WriterWindow : Form {
         case "deskMarkGet": {        // {path,id}: what's saved for this one document
             var path = Msg.S(d, "path"); var id = Msg.O(d, "id");
             deskWork.Add(() => {
-                var own = path.Length > 0 ? DeskStore.Sub("marks")[Key(path)] as Dictionary<string,object> : null;
+                var own = path.Length > 0 ? Msg.O(DeskStore.Sub("marks"), Key(path)) as Dictionary<string,object> : null;
                 string me = deskMe;
                 BeginInvokeSafe(() => Post(Msg.Of("ok","of","deskMarkGet","id",id,"mark",own,"me",me)));
             });
