@@ -526,6 +526,8 @@ namespace TALDAREN.Tests
             Dictionary<string, object> u = Ixde.Send(w, new { type = "checkUpdate", id = 1 }, "updateState", m => m.ContainsKey("id"));
             Assert.Equal("error", u["state"]);
             Assert.Equal("Writer could not reach valtatra.com. Check the internet connection and try again.", u["message"]);
+            Assert.Equal("The update is not ready yet.", Ixde.Send(w, new { type = "installUpdate", id = 2 }, "error", m => (string)m["of"] == "installUpdate")["message"]);
+            Assert.Equal("error", Updater.State);
             string sha = new string('a', 64);
             Assert.Null(Updater.Parse("{\"version\":\"0.6.1\",\"url\":\"https://valtatra.com/d/IxdeTec-Setup-0.6.1.exe\",\"sha256\":\"" + sha + "\",\"releases\":[{\"version\":\"0.6.1\"},{\"version\":\"0.5.0\"}]}"));
             Assert.Equal(new object[] { "0.6.1", 1 }, new object[] { Updater.Latest, Updater.Notes.Count });

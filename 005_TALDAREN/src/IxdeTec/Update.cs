@@ -629,10 +629,10 @@ public static class Updater {
     // --- Installing: only when asked for, never quietly underneath ---
     // Callers decide when; this never decides for them.
     public static string Install() {
-        // A missing or vanished file turns back into "available" so the next step can download it
-        // again.
+        // A "ready" state whose file is missing or vanished turns back into "available" so the next
+        // step can download it again; any other state stays as it is.
         if (State != "ready" || downloaded == null || !File.Exists(downloaded)) {
-            State = "available";
+            if (State == "ready") State = "available";
             Changed(null);
             return "The update is not ready yet.";
         }
