@@ -177,7 +177,7 @@ namespace TALDAREN.Tests
     public class IxdeTecTests
     {
         [Fact]
-        public void AMissingDocumentHandedOverByASecondStartIsReportedInItsTab()
+        public void AMissingDocumentHandedOverByASecondStartIsReportedInItsTabAndDocumentsLeftByAnUpdateReopen()
         {
             string missing = Path.Combine(Ixde.Root, "Gone.docx");
             Thread t = new Thread(delegate() { App.Run(new[] { missing }); });
@@ -190,6 +190,16 @@ namespace TALDAREN.Tests
             Dictionary<string, object> e = Ixde.Send(w, new { type = "ready" }, "error");
             Assert.Equal("openPath", e["of"]);
             Assert.Equal("That file could not be found. It may have been moved, renamed or deleted.", e["message"]);
+            // Left to reopen by an update: a start with no document opens the first, the second goes to a window of its own.
+            string one = Ixde.Docx("Reopen one.docx", "One"), two = Ixde.Docx("Reopen two.docx", "Two");
+            Reopen.Add(one);
+            Reopen.Add(two);
+            t = new Thread(delegate() { App.Run(new string[0]); });
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            Assert.True(t.Join(10000));
+            Ixde.Until(() => Tabs.All.Exists(x => x.TabPath == one));
+            Assert.Contains("Reopen after update: ", File.ReadAllText(Path.Combine(Ixde.Data, "log.txt")));
         }
 
         [Fact]

@@ -97,8 +97,14 @@ namespace IxdeTec
                     // If the path cannot be normalized, it is passed on as given.
                     try { open = Path.GetFullPath(open); } catch { }
                 }
-                // Nothing given: take what was left to reopen.
-                else if (problem == null) Reopen.Take();
+                // Nothing given: take what was left to reopen. The first opens in this window, the
+                // others each in a window of their own.
+                else if (problem == null)
+                {
+                    List<string> again = Reopen.Take();
+                    if (again.Count > 0) open = again[0];
+                    for (int i = 1; i < again.Count; i++) Reopen.StartWindow(again[i]);
+                }
 
                 // CatchException routes window-thread exceptions to ThreadException instead of the
                 // default dialog. It has to be set before any window exists.
