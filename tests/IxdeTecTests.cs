@@ -177,7 +177,7 @@ namespace TALDAREN.Tests
     public class IxdeTecTests
     {
         [Fact]
-        public void AMissingDocumentHandedOverByASecondStartIsReportedInItsTab()
+        public void AMissingDocumentHandedOverByASecondStartIsReportedInItsTabAndDocumentsLeftByAnUpdateReopen()
         {
             string missing = Path.Combine(Ixde.Root, "Gone.docx");
             Thread t = new Thread(delegate() { App.Run(new[] { missing }); });
@@ -190,6 +190,16 @@ namespace TALDAREN.Tests
             Dictionary<string, object> e = Ixde.Send(w, new { type = "ready" }, "error");
             Assert.Equal("openPath", e["of"]);
             Assert.Equal("That file could not be found. It may have been moved, renamed or deleted.", e["message"]);
+            // Left to reopen by an update: a start with no document opens the first, the second goes to a window of its own.
+            string one = Ixde.Docx("Reopen one.docx", "One"), two = Ixde.Docx("Reopen two.docx", "Two");
+            Reopen.Add(one);
+            Reopen.Add(two);
+            t = new Thread(delegate() { App.Run(new string[0]); });
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            Assert.True(t.Join(10000));
+            Ixde.Until(() => Tabs.All.Exists(x => x.TabPath == one));
+            Assert.Contains("Reopen after update: ", File.ReadAllText(Path.Combine(Ixde.Data, "log.txt")));
         }
 
         [Fact]
@@ -415,6 +425,7 @@ namespace TALDAREN.Tests
             WriterWindow w = Ixde.NewTab();
             string p = Ixde.Docx("Desk report.docx", "Report");
             Ixde.Send(w, new { type = "openPath", path = p }, "file");
+            Assert.Null(Ixde.Send(w, new { type = "deskMarkGet", id = 0, path = p }, "ok", m => (string)m["of"] == "deskMarkGet")["mark"]);
             Ixde.Send(w, new { type = "deskMark", id = 1, path = p, set = new { kind = "mine", colour = "green" } }, "ok");
             Dictionary<string, object> mark = (Dictionary<string, object>)Ixde.Send(w, new { type = "deskMarkGet", id = 2, path = p }, "ok")["mark"];
             Assert.Equal(new object[] { "green", p }, new[] { mark["colour"], mark["path"] });
@@ -525,6 +536,8 @@ namespace TALDAREN.Tests
             Dictionary<string, object> u = Ixde.Send(w, new { type = "checkUpdate", id = 1 }, "updateState", m => m.ContainsKey("id"));
             Assert.Equal("error", u["state"]);
             Assert.Equal("Writer could not reach valtatra.com. Check the internet connection and try again.", u["message"]);
+            Assert.Equal("The update is not ready yet.", Ixde.Send(w, new { type = "installUpdate", id = 2 }, "error", m => (string)m["of"] == "installUpdate")["message"]);
+            Assert.Equal("error", Updater.State);
             string sha = new string('a', 64);
             Assert.Null(Updater.Parse("{\"version\":\"0.6.1\",\"url\":\"https://valtatra.com/d/IxdeTec-Setup-0.6.1.exe\",\"sha256\":\"" + sha + "\",\"releases\":[{\"version\":\"0.6.1\"},{\"version\":\"0.5.0\"}]}"));
             Assert.Equal(new object[] { "0.6.1", 1 }, new object[] { Updater.Latest, Updater.Notes.Count });
