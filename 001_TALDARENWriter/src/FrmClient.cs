@@ -16,10 +16,10 @@ namespace TALDAREN.Writer
         private TextBox txtServerIP = new TextBox(), txtServerPort = new TextBox { Width = 60 }, txtRemoteID = new TextBox { Name = "txtRemoteID", Width = 60 };
         private TextBox txtLog = new TextBox { Name = "txtLog", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
         private ComboBox cmbMcuType = new ComboBox { Name = "cmbMcuType", DropDownStyle = ComboBoxStyle.DropDownList };
-        private RadioButton rbLocal = new RadioButton { Text = "本地客户端", Checked = true, AutoSize = true }, rbRemote = new RadioButton { Name = "rbRemote", Text = "远程烧写端", AutoSize = true };
-        private Button btnConnect = new Button { Name = "btnConnect", Text = "连接服务器", AutoSize = true }, btnDisconnect = new Button { Name = "btnDisconnect", Text = "断开连接", AutoSize = true, Enabled = false },
-            btnBind = new Button { Name = "btnBind", Text = "绑定", Enabled = false }, btnWrite = new Button { Name = "btnWrite", Text = "烧写", Enabled = false }, btnRead = new Button { Name = "btnRead", Text = "读取", Enabled = false };
-        private Label lblClientID = new Label { Name = "lblClientID", Text = "ID: 0", AutoSize = true }, lblStatus = new Label { Text = "未连接", AutoSize = true };
+        private RadioButton rbLocal = new RadioButton { Text = WriterStrings.LocalClient, Checked = true, AutoSize = true }, rbRemote = new RadioButton { Name = "rbRemote", Text = WriterStrings.RemoteWriterClient, AutoSize = true };
+        private Button btnConnect = new Button { Name = "btnConnect", Text = WriterStrings.ConnectServer, AutoSize = true }, btnDisconnect = new Button { Name = "btnDisconnect", Text = WriterStrings.DisconnectServer, AutoSize = true, Enabled = false },
+            btnBind = new Button { Name = "btnBind", Text = WriterStrings.Bind, Enabled = false }, btnWrite = new Button { Name = "btnWrite", Text = WriterStrings.Write, Enabled = false }, btnRead = new Button { Name = "btnRead", Text = WriterStrings.Read, Enabled = false };
+        private Label lblClientID = new Label { Name = "lblClientID", Text = "ID: 0", AutoSize = true }, lblStatus = new Label { Text = WriterStrings.ServerNotConnected, AutoSize = true };
         private ProgressBar pbProgress = new ProgressBar { Dock = DockStyle.Bottom };
 
         public FrmClient()
@@ -34,14 +34,14 @@ namespace TALDAREN.Writer
                 cmbMcuType.SelectedIndex = 0;
             }
             FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            panel.Controls.AddRange(new Control[] { new Label { Text = "服务器", AutoSize = true }, txtServerIP, txtServerPort, rbLocal, rbRemote, btnConnect, btnDisconnect, lblStatus, lblClientID,
-                new Label { Text = "远程ID", AutoSize = true }, txtRemoteID, btnBind, cmbMcuType, btnWrite, btnRead });
+            panel.Controls.AddRange(new Control[] { new Label { Text = WriterStrings.Server, AutoSize = true }, txtServerIP, txtServerPort, rbLocal, rbRemote, btnConnect, btnDisconnect, lblStatus, lblClientID,
+                new Label { Text = WriterStrings.RemoteID, AutoSize = true }, txtRemoteID, btnBind, cmbMcuType, btnWrite, btnRead });
             Controls.AddRange(new Control[] { txtLog, pbProgress, panel });
             btnConnect.Click += (s, e) =>
             {
                 if (!ushort.TryParse(txtServerPort.Text, out _))
                 {
-                    OnMessageReceive("请检查服务器端口！");
+                    OnMessageReceive(WriterStrings.CheckServerPort);
                     return;
                 }
                 btnConnect.Enabled = false;
@@ -65,7 +65,7 @@ namespace TALDAREN.Writer
                 }
                 else
                 {
-                    OnMessageReceive("请检查远程ID！");
+                    OnMessageReceive(WriterStrings.CheckRemoteID);
                 }
             };
             btnWrite.Click += (s, e) => Execute(true);
@@ -113,7 +113,7 @@ namespace TALDAREN.Writer
         {
             UI(() =>
             {
-                lblStatus.Text = isConnected ? "已连接" : "未连接";
+                lblStatus.Text = isConnected ? WriterStrings.ServerConnected : WriterStrings.ServerNotConnected;
                 btnConnect.Enabled = rbLocal.Enabled = rbRemote.Enabled = !isConnected;
                 btnDisconnect.Enabled = isConnected;
                 btnBind.Enabled = isConnected && rbLocal.Checked;
@@ -139,7 +139,7 @@ namespace TALDAREN.Writer
             _isBind = isBind;
             UI(() =>
             {
-                btnBind.Text = isBind ? "解绑" : "绑定";
+                btnBind.Text = isBind ? WriterStrings.Unbind : WriterStrings.Bind;
                 SetRunningState(isBind);
             });
         }

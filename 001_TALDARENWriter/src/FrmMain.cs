@@ -28,7 +28,7 @@ namespace TALDAREN.Writer
             Size = new Size(1100, 800);
             StartPosition = FormStartPosition.CenterScreen;
             MenuStrip menu = new MenuStrip();
-            menu.Items.Add("语言(&L)", null, (s, e) => new FrmLanguage().ShowDialog(this));
+            menu.Items.Add(WriterStrings.LanguageMenu, null, (s, e) => new FrmLanguage().ShowDialog(this));
             StatusStrip status = new StatusStrip();
             status.Items.Add(pbProgress);
             status.Items.Add(lbWriterInfo);
@@ -87,7 +87,7 @@ namespace TALDAREN.Writer
             else
             {
                 // 烧写器ID与固件版本（固件与软件自带固件不一致时提示）
-                lbWriterInfo.Text = FrmConfiguration.ReadWriterVersionInfo() ?? "烧写器设备未连接，请检查！";
+                lbWriterInfo.Text = FrmConfiguration.ReadWriterVersionInfo() ?? WriterStrings.DeviceDisconnect;
             }
         }
 

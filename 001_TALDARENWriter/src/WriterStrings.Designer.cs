@@ -569,5 +569,140 @@ namespace TALDAREN.Writer {
                 return ResourceManager.GetString("VerificationError", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 语言(&amp;L).
+        /// </summary>
+        internal static string LanguageMenu {
+            get {
+                return ResourceManager.GetString("LanguageMenu", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 服务器.
+        /// </summary>
+        internal static string Server {
+            get {
+                return ResourceManager.GetString("Server", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 本地客户端.
+        /// </summary>
+        internal static string LocalClient {
+            get {
+                return ResourceManager.GetString("LocalClient", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 远程烧写端.
+        /// </summary>
+        internal static string RemoteWriterClient {
+            get {
+                return ResourceManager.GetString("RemoteWriterClient", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 连接服务器.
+        /// </summary>
+        internal static string ConnectServer {
+            get {
+                return ResourceManager.GetString("ConnectServer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 断开连接.
+        /// </summary>
+        internal static string DisconnectServer {
+            get {
+                return ResourceManager.GetString("DisconnectServer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 已连接.
+        /// </summary>
+        internal static string ServerConnected {
+            get {
+                return ResourceManager.GetString("ServerConnected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 未连接.
+        /// </summary>
+        internal static string ServerNotConnected {
+            get {
+                return ResourceManager.GetString("ServerNotConnected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 远程ID.
+        /// </summary>
+        internal static string RemoteID {
+            get {
+                return ResourceManager.GetString("RemoteID", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 绑定.
+        /// </summary>
+        internal static string Bind {
+            get {
+                return ResourceManager.GetString("Bind", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 解绑.
+        /// </summary>
+        internal static string Unbind {
+            get {
+                return ResourceManager.GetString("Unbind", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 烧写.
+        /// </summary>
+        internal static string Write {
+            get {
+                return ResourceManager.GetString("Write", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 读取.
+        /// </summary>
+        internal static string Read {
+            get {
+                return ResourceManager.GetString("Read", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 请检查服务器端口！.
+        /// </summary>
+        internal static string CheckServerPort {
+            get {
+                return ResourceManager.GetString("CheckServerPort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 请检查远程ID！.
+        /// </summary>
+        internal static string CheckRemoteID {
+            get {
+                return ResourceManager.GetString("CheckRemoteID", resourceCulture);
+            }
+        }
     }
 }
