@@ -365,7 +365,7 @@ namespace TALDAREN.Writer
             this.tpCfg.Name = "tpCfg";
             this.tpCfg.Size = new System.Drawing.Size(973, 519);
             this.tpCfg.TabIndex = 6;
-            this.tpCfg.Text = "配置";
+            this.tpCfg.Text = WriterStrings.ConfigurationWinName;
             this.tpCfg.UseVisualStyleBackColor = true;
             // 
             // tpFlashEditor
@@ -374,7 +374,7 @@ namespace TALDAREN.Writer
             this.tpFlashEditor.Name = "tpFlashEditor";
             this.tpFlashEditor.Size = new System.Drawing.Size(973, 520);
             this.tpFlashEditor.TabIndex = 2;
-            this.tpFlashEditor.Text = "FLASH编辑器";
+            this.tpFlashEditor.Text = WriterStrings.FlashEditorWinName;
             this.tpFlashEditor.UseVisualStyleBackColor = true;
             // 
             // tpBootRom
@@ -383,7 +383,7 @@ namespace TALDAREN.Writer
             this.tpBootRom.Name = "tpBootRom";
             this.tpBootRom.Size = new System.Drawing.Size(973, 520);
             this.tpBootRom.TabIndex = 7;
-            this.tpBootRom.Text = "自更新区编辑器";
+            this.tpBootRom.Text = WriterStrings.BootRomEditorWinName;
             this.tpBootRom.UseVisualStyleBackColor = true;
             // 
             // tpEEEditor
@@ -392,7 +392,7 @@ namespace TALDAREN.Writer
             this.tpEEEditor.Name = "tpEEEditor";
             this.tpEEEditor.Size = new System.Drawing.Size(973, 520);
             this.tpEEEditor.TabIndex = 3;
-            this.tpEEEditor.Text = "DATA编辑器";
+            this.tpEEEditor.Text = WriterStrings.EEEditorWinName;
             this.tpEEEditor.UseVisualStyleBackColor = true;
             // 
             // tpCfgEditor
@@ -401,7 +401,7 @@ namespace TALDAREN.Writer
             this.tpCfgEditor.Name = "tpCfgEditor";
             this.tpCfgEditor.Size = new System.Drawing.Size(973, 520);
             this.tpCfgEditor.TabIndex = 5;
-            this.tpCfgEditor.Text = "配置编辑器";
+            this.tpCfgEditor.Text = WriterStrings.CfgEditorWinName;
             this.tpCfgEditor.UseVisualStyleBackColor = true;
             // 
             // tpOnline
@@ -410,7 +410,7 @@ namespace TALDAREN.Writer
             this.tpOnline.Name = "tpOnline";
             this.tpOnline.Size = new System.Drawing.Size(973, 520);
             this.tpOnline.TabIndex = 4;
-            this.tpOnline.Text = "在线编程";
+            this.tpOnline.Text = WriterStrings.OnlineWinName;
             this.tpOnline.UseVisualStyleBackColor = true;
             // 
             // FrmChipDataEditor
