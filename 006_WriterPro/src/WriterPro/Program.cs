@@ -41,6 +41,8 @@ namespace WriterPro
             {
                 CultureInfo culture = new CultureInfo(Settings.Default.SelectedLanguage);
                 Thread.CurrentThread.CurrentUICulture = culture;
+                // 后台线程（如升级页的设备状态定时器）上取的文字也用所选语言
+                CultureInfo.DefaultThreadCurrentUICulture = culture;
                 Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(Settings.Default.SelectedLanguage);
             }
 
