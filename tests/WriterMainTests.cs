@@ -1,10 +1,13 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using TALDAREN.Writer;
 using TALDAREN.Writer.DelegateSet;
+using TALDAREN.Writer.Properties;
 using WriterPro;
 using Xunit;
 
@@ -73,6 +76,50 @@ namespace TALDAREN.Tests
                     Assert.Equal(1, buffer.Controls.OfType<ComboBox>().Single().SelectedIndex);
             }
             finally { File.WriteAllText(dat, kept); }
+        }
+
+        /// <summary>Issue 17: English chosen in the language settings is what Program.Main reads at start: the writer-type
+        /// dialog it shows is in English. WriterPro runs in a domain of its own, where it is the entry assembly (so FrmMain
+        /// shows that dialog) and its static state stays apart from the other tests; the dialog is read, then cancelled,
+        /// so the main window closes and Main returns.</summary>
+        [Fact]
+        public void EnglishChosenInTheLanguageSettingsIsReadAtStart()
+        {
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string exe = typeof(StartUpBuffer).Assembly.Location;
+            AppDomain domain = AppDomain.CreateDomain("WriterPro", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe), ConfigurationFile = exe + ".config" });
+            CultureInfo ui = Thread.CurrentThread.CurrentUICulture, culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                domain.DoCallBack(ChooseEnglishAndAnswerTheWriterTypeDialog);
+                domain.ExecuteAssembly(exe);
+                Assert.Equal(new[] { "Writer type:", "Start" }, (string[])domain.GetData("texts"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = ui;
+                Thread.CurrentThread.CurrentCulture = culture;
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>In WriterPro's domain: English chosen as FrmLanguage leaves the settings (not saved), and the writer-type
+        /// dialog's texts kept and the dialog cancelled when it shows.</summary>
+        static void ChooseEnglishAndAnswerTheWriterTypeDialog()
+        {
+            Settings.Default.UseSystemLanguage = false;
+            Settings.Default.SelectedLanguage = "en";
+            var user = new System.Windows.Forms.Timer { Interval = 50 };
+            user.Tick += (s, e) =>
+            {
+                foreach (StartUpBuffer buffer in Application.OpenForms.OfType<StartUpBuffer>().Where(f => f.Visible).ToList())
+                {
+                    AppDomain.CurrentDomain.SetData("texts", new[] { buffer.Controls.OfType<Label>().Single().Text, ((Button)buffer.AcceptButton).Text });
+                    buffer.DialogResult = DialogResult.Cancel;
+                    user.Dispose();
+                }
+            };
+            user.Start();
         }
     }
 }
