@@ -10,6 +10,8 @@ export MONO_IOMAP=all
 mkdir -p "$(xdg-user-dir DESKTOP 2>/dev/null || echo "$HOME/Desktop")"
 dotnet build TALDAREN.slnx -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+# the tests read the programs' neutral (Chinese) texts: a system language such as en_US would pick their English resources
+export LC_ALL=C.UTF-8
 passed=0; failed=0; skipped=0
 for f in tests/*Tests.cs; do
   class=TALDAREN.Tests.$(basename "$f" .cs)
