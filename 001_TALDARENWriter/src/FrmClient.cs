@@ -46,7 +46,7 @@ namespace TALDAREN.Writer
             {
                 if (!IPAddress.TryParse(txtServerIP.Text, out _))
                 {
-                    OnMessageReceive("请检查服务器地址！");
+                    OnMessageReceive(WriterStrings.CheckServerAddress);
                     return;
                 }
                 if (!ushort.TryParse(txtServerPort.Text, out _))

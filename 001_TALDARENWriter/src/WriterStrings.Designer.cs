@@ -688,6 +688,15 @@ namespace TALDAREN.Writer {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to 请检查服务器地址！.
+        /// </summary>
+        internal static string CheckServerAddress {
+            get {
+                return ResourceManager.GetString("CheckServerAddress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to 请检查服务器端口！.
         /// </summary>
         internal static string CheckServerPort {
