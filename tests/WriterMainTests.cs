@@ -78,8 +78,8 @@ namespace TALDAREN.Tests
             finally { File.WriteAllText(dat, kept); }
         }
 
-        /// <summary>Issue 17: English chosen in the language settings is what Program.Main reads at start: the writer-type
-        /// dialog it shows is in English. WriterPro runs in a domain of its own, where it is the entry assembly (so FrmMain
+        /// <summary>Issues 17, 21: English chosen in the language settings is what Program.Main reads at start: the writer-type
+        /// dialog it shows, and the relay's messages, are in English. WriterPro runs in a domain of its own, where it is the entry assembly (so FrmMain
         /// shows that dialog) and its static state stays apart from the other tests; the dialog is read, then cancelled,
         /// so the main window closes and Main returns.</summary>
         [Fact]
@@ -93,7 +93,7 @@ namespace TALDAREN.Tests
             {
                 domain.DoCallBack(ChooseEnglishAndAnswerTheWriterTypeDialog);
                 domain.ExecuteAssembly(exe);
-                Assert.Equal(new[] { "Writer type:", "Start" }, (string[])domain.GetData("texts"));
+                Assert.Equal(new[] { "Writer type:", "Start", "Failed to connect to the server!" }, (string[])domain.GetData("texts"));
             }
             finally
             {
@@ -114,7 +114,8 @@ namespace TALDAREN.Tests
             {
                 foreach (StartUpBuffer buffer in Application.OpenForms.OfType<StartUpBuffer>().Where(f => f.Visible).ToList())
                 {
-                    AppDomain.CurrentDomain.SetData("texts", new[] { buffer.Controls.OfType<Label>().Single().Text, ((Button)buffer.AcceptButton).Text });
+                    AppDomain.CurrentDomain.SetData("texts", new[] { buffer.Controls.OfType<Label>().Single().Text, ((Button)buffer.AcceptButton).Text,
+                        (string)typeof(TALDAREN.Socket.Core.SocketClient).Assembly.GetType("TALDAREN.Socket.Core.SocketStrings").GetProperty("ConnectionServerFailed", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) });
                     buffer.DialogResult = DialogResult.Cancel;
                     user.Dispose();
                 }
