@@ -101,6 +101,9 @@ namespace TALDAREN.Tests
             bind.PerformClick();
             WaitFor(() => bind.Text == "解绑" && write.Enabled);
             Find<ComboBox>(local, "cmbMcuType").SelectedItem = t;
+            // 芯片页烧录次数为空: 参数转换失败，烧写/读取保持可用，填上后不必重新绑定
+            Find<TextBox>(chip.FrmConfig, "tbProgramCount").Text = ""; Assert.Throws<FormatException>(() => write.PerformClick()); Assert.True(write.Enabled && read.Enabled);
+            Find<TextBox>(chip.FrmConfig, "tbProgramCount").Text = "0";
             write.PerformClick();
             WaitFor(() => log().Contains("写入指定烧录位信息完毕") && write.Enabled);
             Assert.DoesNotContain("失败", log());

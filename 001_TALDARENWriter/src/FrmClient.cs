@@ -88,10 +88,10 @@ namespace TALDAREN.Writer
 
         private void Execute(bool isWrite)
         {
-            SetRunningState(false);
             _contract.McuType = (McuSeriesType)cmbMcuType.SelectedItem;
-            // 命令由 Global.ConfigurationPara 生成，先取该系列芯片页上的当前设置(烧录位、注释、选项)
+            // 命令由 Global.ConfigurationPara 生成，先取该系列芯片页上的当前设置(烧录位、注释、选项)；取不到(如值无法转换)时按钮保持原状
             _chipPages[_contract.McuType].UpdateConfigurationParam();
+            SetRunningState(false);
             if (isWrite)
             {
                 _contract.SyncExecuteWrite();
