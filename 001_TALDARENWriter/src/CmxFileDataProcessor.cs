@@ -221,8 +221,8 @@ namespace TALDAREN.Writer
                 _rollingCodeData.Datas.Clear();
                 for (i = 0; i < _rollingCodeData.Length; i++)
                 {
-                    // Each stored value is its position plus 44, not a byte read from the file.
-                    _rollingCodeData.Datas.Add((byte)(44 + i));
+                    // Each stored value is a byte read from the file, starting at offset 44.
+                    _rollingCodeData.Datas.Add(_allDatas[44 + i]);
                 }
             }
             else
