@@ -45,7 +45,7 @@ namespace TALDAREN.Writer
             // The annotation is GB2312-encoded, so one Chinese character takes two bytes, and
             // bytes 23 to 42 hold at most 10 such characters.
             tmpBytes = Encoding.GetEncoding("gb2312").GetBytes(comment);
-            for (i = 0; i < tmpBytes.Length; i++)
+            for (i = 0; i < tmpBytes.Length && i < 20; i++)
             {
                 outData[23 + i] = tmpBytes[i];
             }
