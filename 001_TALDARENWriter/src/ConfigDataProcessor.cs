@@ -220,11 +220,11 @@ namespace TALDAREN.Writer
                         index++;
                     }
 
-                    if (!cd.ValidBootArea)
+                    if (!cd.ValidBootArea || index >= cd.CfgAttrList.Count)
                         break;
 
-                    // Only reached when a match broke out of the loop. With no match, index is out
-                    // of range and this throws.
+                    // Only reached when a match broke out of the loop. With no match, the sizes are
+                    // left as they are.
                     curCfgData.RomDifSize = cd.CfgAttrList[index].RomDifSize;
                     curCfgData.BootRomSize = cd.CfgAttrList[index].BootRomSize;
                     break;
