@@ -38,6 +38,7 @@ namespace TALDAREN.Writer
         private McuSeriesType _mcuType;
         private IFileDataProcessor _fileDataProcessor;
         private DataType _dataType;
+        private bool _saved;
 
         #endregion
 
@@ -127,8 +128,10 @@ namespace TALDAREN.Writer
         {
             if (!File.Exists(fileName))
                 return;
+            IFileDataProcessor processor = _fileDataProcessor;
             if (CloseFile() == DialogResult.Cancel)
                 return;
+            _fileDataProcessor = processor;
             try
             {
                 if (_dataType == DataType.Rom)
@@ -320,7 +323,7 @@ namespace TALDAREN.Writer
         }
 
         /// <summary>
-        /// Returns Cancel only when the user cancels, and callers abort on that alone. Yes and No
+        /// Returns Cancel when the user cancels or a requested save is not done, and callers abort on that alone. Yes and No
         /// discard the current provider after the optional save. OK means there were no edits or no
         /// provider.
         /// </summary>
@@ -340,6 +343,8 @@ namespace TALDAREN.Writer
                         if (result == DialogResult.Yes)
                         {
                             SaveFile();
+                            if (!_saved)
+                                return DialogResult.Cancel;
                             CleanUp();
                         }
                         else if (result == DialogResult.No)
@@ -385,6 +390,7 @@ namespace TALDAREN.Writer
         /// </summary>
         private void SaveFile()
         {
+            _saved = false;
             if (this.hexBox.ByteProvider == null)
             {
                 Global.ShowMessage(WriterStrings.NoDataSaved);
@@ -407,7 +413,13 @@ namespace TALDAREN.Writer
                         {
                             _fileDataProcessor = new BinFileDataProcessor(dialog.FileName, byteProvider.Bytes);
                         }
+                        else
+                        {
+                            Global.ShowMessage(WriterStrings.NoDataSaved);
+                            return;
+                        }
                         _fileDataProcessor.SaveFile();
+                        _saved = true;
                     }
                 }
                 catch (Exception e)
