@@ -33,8 +33,8 @@ namespace TALDAREN.Writer
 
             if (string.IsNullOrEmpty(Properties.Settings.Default.SelectedLanguage))
             {
-                // A two-letter code such as "zh" matches no item value like "zh-CN". The fallback
-                // below then applies.
+                // A two-letter code such as "zh" matches no item value like "zh-CN". The item is
+                // then found by its language part below.
                 Properties.Settings.Default.SelectedLanguage = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
             }
 
@@ -51,6 +51,19 @@ namespace TALDAREN.Writer
             this.cmbLanguage.ValueMember = "Value";
 
             this.cmbLanguage.SelectedValue = Properties.Settings.Default.SelectedLanguage;
+            if (this.cmbLanguage.SelectedIndex == -1)
+            {
+                foreach (DataRowView row in comboboxItems.DefaultView)
+                {
+                    string value = (string)row["Value"];
+                    if (value.Split('-')[0] == Properties.Settings.Default.SelectedLanguage)
+                    {
+                        this.cmbLanguage.SelectedValue = value;
+                        Properties.Settings.Default.SelectedLanguage = value;
+                        break;
+                    }
+                }
+            }
             if (this.cmbLanguage.SelectedIndex == -1)
             {
                 this.cmbLanguage.SelectedIndex = 0;
