@@ -33,6 +33,7 @@ namespace TALDAREN.Writer
         private bool _firstLoad = true;
         private System.Timers.Timer _devConnectTimer;
         private UsbHidCommunicate _upgradeWriter = new UsbHidCommunicate(VID, PID);
+        private int _upgradeRunning;
 
         #endregion
 
@@ -63,9 +64,10 @@ namespace TALDAREN.Writer
 
         private void btnFontUpgrade_Click(object sender, EventArgs e)
         {
+            if (Interlocked.CompareExchange(ref _upgradeRunning, 1, 0) != 0) return;
             SetPosMsg(0, "0/100", "字库升级......");
 
-            var th = new Thread(FontUpgrade);
+            var th = new Thread(() => { try { FontUpgrade(); } finally { Interlocked.Exchange(ref _upgradeRunning, 0); } });
             th.Start();
         }
 
@@ -114,10 +116,11 @@ namespace TALDAREN.Writer
 
         private void btnProgUpgrade_Click(object sender, EventArgs e)
         {
+            if (Interlocked.CompareExchange(ref _upgradeRunning, 1, 0) != 0) return;
             SetPosMsg(0, "0/100", "程序升级......");
             progressBar1.Value = 0;
 
-            var th = new Thread(ProgramUpgrade);
+            var th = new Thread(() => { try { ProgramUpgrade(); } finally { Interlocked.Exchange(ref _upgradeRunning, 0); } });
             th.Start();
         }
 
@@ -232,6 +235,7 @@ namespace TALDAREN.Writer
             inputData = _upgradeWriter.Communicate(codeLockCommand.GetOutputData(0xA5));
             if (codeLockCommand.Verify(inputData) == -1)
             {
+                SetPosMsg(0, "0/100", "程序升级错误!");
                 return;
             }
             #endregion
