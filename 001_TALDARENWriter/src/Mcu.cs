@@ -97,6 +97,7 @@ namespace TALDAREN.Writer
                 return false;
             }
             // Tables are tried in order, and the first one with a matching row fills the fields.
+            bool found = false;
             foreach (var val in Global.McuDbTableNames)
             {
                 StringBuilder sb = new StringBuilder();
@@ -170,6 +171,7 @@ namespace TALDAREN.Writer
                         }
                     }
                     this.GetPinNumber();
+                    found = true;
 
                     break;
                 }
@@ -183,8 +185,8 @@ namespace TALDAREN.Writer
             {
                 this.McuConfigSeries = mcuName;
             }
-            // Returns true even when no table had the chip, leaving the fields as they were.
-            return true;
+            // Returns false when no table had the chip, leaving the fields as they were.
+            return found;
         }
 
         /// <summary>
