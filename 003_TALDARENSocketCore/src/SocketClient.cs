@@ -318,6 +318,9 @@ namespace TALDAREN.Socket.Core
             {
                 OnExceptionRaised(this, new EventArgCollection.ExceptionEventArgs { Exp = ex });
                 OnUpdateProgressBar(0);
+                SetConnection(false, _state);
+                if (UpdateBindState != null)
+                    UpdateBindState(false);
                 Logger.Instance.WriteException(ex);
             }
         }
