@@ -342,6 +342,11 @@ namespace TALDAREN.Socket.Core
                     Exp = ex
                 });
                 OnUpdateProgressBar(0, false);
+                SetConnection(false, _state);
+                if (UpdateBindState != null)
+                {
+                    UpdateBindState(false);
+                }
                 Logger.Instance.WriteException(ex);
             }
         }
