@@ -200,9 +200,6 @@ namespace TALDAREN.Socket.Core
                 byte[] vData = cProtocol.GenerateClientSourceIDCommand(iState.SourceID);
 
                 workSocket.BeginSend(vData, 0, vData.Length, SocketFlags.None, new AsyncCallback(AsyncSendIDCallBack), iState);
-
-                // 激发接收连接请求信号
-                ConnectDone.Set();
             }
             catch (SocketException sEx)
             {
@@ -210,7 +207,10 @@ namespace TALDAREN.Socket.Core
                 OnSocketEventRaised(null, new EventArgCollection.SocketEventArgs { Msg = sEx.Message });
 
                 // 连接失败：刷新连接终端列表
-                SetConnection(false, iState);
+                if (iState.WorkSocket != null)
+                {
+                    SetConnection(false, iState);
+                }
 
                 // 写入异常日志（文件记录）
                 Logger.Instance.WriteException(sEx);
@@ -222,6 +222,11 @@ namespace TALDAREN.Socket.Core
 
                 // 写入异常日志（文件记录）
                 Logger.Instance.WriteException(ex);
+            }
+            finally
+            {
+                // 激发接收连接请求信号
+                ConnectDone.Set();
             }
         }
 
@@ -369,6 +374,12 @@ namespace TALDAREN.Socket.Core
                 {
                     CommunicateProtocol cProtocol = new CommunicateProtocol();
 
+                    ByteBuffer recvBuff;
+                    lock (_cilentsLock)
+                    {
+                        _dicRecvBuff.TryGetValue(iState.SourceID, out recvBuff);
+                    }
+
                     //如果收到的包头不存在则转去抓取数据包组合成完整的命令包:如果读到8000C4 则进行转发，否则进行缓存组合
                     if (cProtocol.CheckHeaderPrefix(iState.Buffer))
                     {
@@ -384,36 +395,36 @@ namespace TALDAREN.Socket.Core
                         }
                         else if (bytesRead < receivedDataLen)
                         {
-                            if (_dicRecvBuff.ContainsKey(iState.SourceID))
+                            if (recvBuff != null)
                             {
-                                _dicRecvBuff[iState.SourceID].Clear();
-                                _dicRecvBuff[iState.SourceID].WriteBytes(iState.Buffer,0,bytesRead);
-                                _dicRecvBuff[iState.SourceID].MarkWriterIndex();
+                                recvBuff.Clear();
+                                recvBuff.WriteBytes(iState.Buffer,0,bytesRead);
+                                recvBuff.MarkWriterIndex();
                             }
                         }
                         else if (bytesRead > receivedDataLen)
                         {
                             //，防止粘包
-                            if (_dicRecvBuff.ContainsKey(iState.SourceID))
+                            if (recvBuff != null)
                             {                                
-                                _dicRecvBuff[iState.SourceID].Clear();
-                                _dicRecvBuff[iState.SourceID].WriteBytes(iState.Buffer, 0, bytesRead);
-                                _dicRecvBuff[iState.SourceID].MarkWriterIndex();
-                                UnpackingDataStream(receivedDataLen, iState,_dicRecvBuff[iState.SourceID]);
+                                recvBuff.Clear();
+                                recvBuff.WriteBytes(iState.Buffer, 0, bytesRead);
+                                recvBuff.MarkWriterIndex();
+                                UnpackingDataStream(receivedDataLen, iState,recvBuff);
                             }
                         }
                     }
                     else
                     {
-                        if (_dicRecvBuff.ContainsKey(iState.SourceID))
+                        if (recvBuff != null)
                         {
-                            _dicRecvBuff[iState.SourceID].WriteBytes(iState.Buffer, 0, bytesRead);
-                            _dicRecvBuff[iState.SourceID].MarkWriterIndex();
-                            if (_dicRecvBuff[iState.SourceID].GetMarkWriterIndex() > 17)
+                            recvBuff.WriteBytes(iState.Buffer, 0, bytesRead);
+                            recvBuff.MarkWriterIndex();
+                            if (recvBuff.GetMarkWriterIndex() > 17)
                             {
                                 //若收到的数据长度小于一个完整协议包的长度，则不转发数据
-                                int receivedDataLen = (int)cProtocol.ParseDatasLen(_dicRecvBuff[iState.SourceID].Buf) + 17;
-                                UnpackingDataStream(receivedDataLen, iState, _dicRecvBuff[iState.SourceID]);
+                                int receivedDataLen = (int)cProtocol.ParseDatasLen(recvBuff.Buf) + 17;
+                                UnpackingDataStream(receivedDataLen, iState, recvBuff);
                             }
 
                         }
@@ -448,6 +459,15 @@ namespace TALDAREN.Socket.Core
             }
             catch (Exception ex)
             {
+                if (iState.WorkSocket.Connected)
+                {
+                    // 通知远程客户端端断开连接
+                    NotifyeDstClientDisconnected(iState);
+
+                    // 断连后的处理操作
+                    SetConnection(isConnected: false, state: iState);
+                }
+
                 // 激发异常事件通知
                 OnExceptionRaised(this, new EventArgCollection.ExceptionEventArgs { Exp = ex });
 
@@ -582,14 +602,20 @@ namespace TALDAREN.Socket.Core
                 {
                     case (byte)ClientType.LocalWriterClient:
                         //数据表明为本地客户端的ID
-                        _localIDList.Add(protocol.SourceID);
+                        lock (_cilentsLock)
+                        {
+                            _localIDList.Add(protocol.SourceID);
+                        }
                         state.CType = ClientType.LocalWriterClient; // 如果是本地刻录客户端，创建本地刻录客户端（类型）状态
                         break;
 
                     case (byte)ClientType.RemoteWriterClient:
                         //数据表明为普通客户端的ID
-                        _remoteIDList.Add(protocol.SourceID);
-                        _remoteIDStatList.Add((byte)CommunicateProtocol.BindStatus.Waiting);
+                        lock (_cilentsLock)
+                        {
+                            _remoteIDList.Add(protocol.SourceID);
+                            _remoteIDStatList.Add((byte)CommunicateProtocol.BindStatus.Waiting);
+                        }
                         state.CType = ClientType.RemoteWriterClient; // 如果是远程刻录客户端，创建远程刻录客户端（类型）状态
                         break;
                 }                
@@ -637,21 +663,24 @@ namespace TALDAREN.Socket.Core
         {
             uint dstID = 0;
 
-            if (state.CType == ClientType.LocalWriterClient)
+            lock (_cilentsLock)
             {
-                if (!_dicBindedID.ContainsKey(state.SourceID))
+                if (state.CType == ClientType.LocalWriterClient)
                 {
-                    return;
-                }
-                dstID = _dicBindedID[state.SourceID];
-            }
-            else if (state.CType == ClientType.RemoteWriterClient)
-            {
-                foreach (uint localID in _dicBindedID.Keys)
-                {
-                    if (_dicBindedID[localID].Equals(state.SourceID))
+                    if (!_dicBindedID.ContainsKey(state.SourceID))
                     {
-                        dstID = localID;
+                        return;
+                    }
+                    dstID = _dicBindedID[state.SourceID];
+                }
+                else if (state.CType == ClientType.RemoteWriterClient)
+                {
+                    foreach (uint localID in _dicBindedID.Keys)
+                    {
+                        if (_dicBindedID[localID].Equals(state.SourceID))
+                        {
+                            dstID = localID;
+                        }
                     }
                 }
             }
@@ -682,34 +711,37 @@ namespace TALDAREN.Socket.Core
         /// <param name="state">终端的连接状态</param>
         void BindClient(CommunicateProtocol protocol, SocketState state)
         {
-            int idxID = _remoteIDList.IndexOf(protocol.DestID);
-
-            if (idxID != -1)
+            lock (_cilentsLock)
             {
-                if (_remoteIDStatList[idxID] == (byte)CommunicateProtocol.BindStatus.IsBinded)
+                int idxID = _remoteIDList.IndexOf(protocol.DestID);
+
+                if (idxID != -1)
                 {
-                    SendFailData(protocol, state, SendDataType.BindRemoteClient);
-                    return;
-                }
-                else
-                {
-                    if (_dicBindedID.ContainsKey(protocol.SourceID))
+                    if (_remoteIDStatList[idxID] == (byte)CommunicateProtocol.BindStatus.IsBinded)
                     {
-                        _dicBindedID[protocol.SourceID] = protocol.DestID;
+                        SendFailData(protocol, state, SendDataType.BindRemoteClient);
+                        return;
                     }
                     else
                     {
-                        _dicBindedID.Add(protocol.SourceID, protocol.DestID); //加载到_dicBindedID
+                        if (_dicBindedID.ContainsKey(protocol.SourceID))
+                        {
+                            _dicBindedID[protocol.SourceID] = protocol.DestID;
+                        }
+                        else
+                        {
+                            _dicBindedID.Add(protocol.SourceID, protocol.DestID); //加载到_dicBindedID
+                        }
+                        _remoteIDStatList[idxID] = (byte)CommunicateProtocol.BindStatus.IsBinded; // 修改远程客户端ID的状态值(for state_Circle)
+                        state.DestID = protocol.DestID;
+                        SendSuccessData(protocol, state, SendDataType.BindRemoteClient);
                     }
-                    _remoteIDStatList[idxID] = (byte)CommunicateProtocol.BindStatus.IsBinded; // 修改远程客户端ID的状态值(for state_Circle)
-                    state.DestID = protocol.DestID;
-                    SendSuccessData(protocol, state, SendDataType.BindRemoteClient);
                 }
+                else
+                {
+                    SendFailData(protocol, state, SendDataType.BindRemoteClient);
+                }  
             }
-            else
-            {
-                SendFailData(protocol, state, SendDataType.BindRemoteClient);
-            }  
 
         }
 
@@ -722,17 +754,20 @@ namespace TALDAREN.Socket.Core
         {
             state.DestID = 0; // 解除对应关系，但不需要重置为服务器监控模式
 
-            _dicBindedID.Remove(protocol.SourceID);
-
-            int idxID = _remoteIDList.IndexOf(protocol.DestID);
-            if (idxID != -1)
+            lock (_cilentsLock)
             {
-                _remoteIDStatList[idxID] = (byte)CommunicateProtocol.BindStatus.Waiting; // 修改远程客户端ID的状态值
-            }
+                _dicBindedID.Remove(protocol.SourceID);
 
-            if (_dicRecvBuff.ContainsKey(protocol.SourceID))
-            {
-                _dicRecvBuff[protocol.SourceID].Clear();
+                int idxID = _remoteIDList.IndexOf(protocol.DestID);
+                if (idxID != -1)
+                {
+                    _remoteIDStatList[idxID] = (byte)CommunicateProtocol.BindStatus.Waiting; // 修改远程客户端ID的状态值
+                }
+
+                if (_dicRecvBuff.ContainsKey(protocol.SourceID))
+                {
+                    _dicRecvBuff[protocol.SourceID].Clear();
+                }
             }
 
             SendSuccessData(protocol, state, SendDataType.UnbindRemoteClient);
