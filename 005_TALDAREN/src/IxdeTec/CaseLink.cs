@@ -44,7 +44,7 @@ namespace IxdeTec
             {
                 // A path with an extension is taken as a file even when it does not exist yet, so
                 // a planned file name still finds its case folder.
-                string dir = File.Exists(path) || Path.HasExtension(path) ? Path.GetDirectoryName(path) : path;
+                string dir = File.Exists(path) || (!Directory.Exists(path) && Path.HasExtension(path)) ? Path.GetDirectoryName(path) : path;
                 for (int hop = 0; hop < 3 && !String.IsNullOrEmpty(dir); dir = Path.GetDirectoryName(dir), hop++)
                 {
                     // The folder itself counts as the first level, so the loop looks at the folder
