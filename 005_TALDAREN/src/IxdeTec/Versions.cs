@@ -45,6 +45,8 @@ namespace IxdeTec {
         public static int Overall { get { return Math.Max(300, PerFile * Every); } }
 
         private static int perFile = -1;
+        // Set when the last Load found an index it could not read.
+        private static bool indexUnread;
         private static JavaScriptSerializer NewSerializer() {
             return new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
         }
@@ -80,6 +82,7 @@ namespace IxdeTec {
         }
         private static List<Item> Load() {
             var o = new List<Item>();
+            indexUnread = false;
             try {
                 if (!File.Exists(IndexPath)) return o;
                 var root = json.Deserialize<Dictionary<string, object>>(Vault.ReadText(IndexPath));
@@ -102,7 +105,7 @@ namespace IxdeTec {
                     // dropped here, so every id in the list is a plain .docx file name.
                     if (ValidId(it.Id) && it.Path.Length > 0) o.Add(it);
                 }
-            } catch (Exception e) { Native.Log("Versions index not read: " + e.Message); }
+            } catch (Exception e) { indexUnread = true; Native.Log("Versions index not read: " + e.Message); }
             return o;
         }
         private static void Store(List<Item> list) {
@@ -229,6 +232,8 @@ namespace IxdeTec {
         }
 
         private static void Prune(List<Item> list) {
+            // An index that could not be read is neither trimmed against nor rewritten.
+            if (indexUnread) throw new IOException("Versions index not read; left as it is.");
             // Entries whose file someone already deleted are dropped, not counted.
             list.RemoveAll(delegate(Item it) { return !File.Exists(Path.Combine(Files.SafetyDir, it.Id)); });
             // Newest first, so the per-file and overall limits keep the most recent copies and
