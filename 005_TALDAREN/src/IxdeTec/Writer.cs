@@ -190,6 +190,7 @@ namespace IxdeTec {
     public static Dictionary<string, object> Load() {
       // An IOException, such as a file briefly held by another writer, is tried again, three times
       // in all. Any other error gives empty settings at once.
+      readFailed = false;
       for (int attempt = 0; attempt < 3; attempt++) {
         try {
           if (!File.Exists(FilePath)) return new Dictionary<string, object>();
@@ -203,6 +204,7 @@ namespace IxdeTec {
           return new Dictionary<string, object>();
         }
       }
+      readFailed = true;
       return new Dictionary<string, object>();
     }
     private static void Write(Dictionary<string, object> d) {
@@ -240,6 +242,7 @@ namespace IxdeTec {
         catch (AbandonedMutexException) { held = true; }
         try {
           Dictionary<string, object> d = Load();
+          if (readFailed) { Native.Log("Settings change not applied: the file could not be read"); return; }
           change(d);
           Write(d);
         } catch (Exception ex) {
@@ -365,6 +368,8 @@ namespace IxdeTec {
       });
     }
     private static readonly JavaScriptSerializer json = NewSerializer();
+    // Set when the last Load on this thread gave up on a file still held after its retries.
+    [ThreadStatic] private static bool readFailed;
   }
 
   public static class Files {
