@@ -71,10 +71,10 @@ namespace TALDAREN.Writer
                     while (sr.Peek() >= 0)
                     {
                         string data = sr.ReadLine();
-                        // Only a ';' after the first character cuts the rest of the line; a line
-                        // that starts with ';' is kept in full.
+                        // Any ';' cuts the rest of the line; a line that starts with ';' becomes
+                        // empty and is skipped.
                         index = data.IndexOf(';');
-                        if (index > 0)
+                        if (index >= 0)
                         {
                             data = data.Substring(0, index);
                         }
@@ -293,6 +293,7 @@ namespace TALDAREN.Writer
                             }
                             else
                             {
+                                inBlock = false;
                                 if (kvp.Count > 0)
                                 {
                                     break;
