@@ -510,6 +510,7 @@ namespace TALDAREN.Writer
                 {
                     DynamicByteProvider dp = hexBox.ByteProvider as DynamicByteProvider;
                     String fileType = saveFile.FileName.Substring(saveFile.FileName.LastIndexOf('.') + 1).ToLower();
+                    _fileDataProcessor = null;
 
                     if ("hex" == fileType)
                     {
@@ -520,7 +521,10 @@ namespace TALDAREN.Writer
                         _fileDataProcessor = new BinFileDataProcessor(saveFile.FileName, dp.Bytes);
                     }
 
-                    _fileDataProcessor.SaveFile();
+                    if (null != _fileDataProcessor)
+                    {
+                        _fileDataProcessor.SaveFile();
+                    }
                 }
             }
             catch (Exception ex)
