@@ -21,6 +21,7 @@ namespace TALDAREN.Writer
         private string _mcuName;
 
         private Dictionary<string, string> _configItemsDic;
+        private Dictionary<string, string> _originalConfigItemsDic;
         private DataTable _dtConfigInfo;
 
 
@@ -122,6 +123,7 @@ namespace TALDAREN.Writer
                 strbCrc.AppendLine(string.Format("DatCRC : 0x{0}", Global.WriterDataOnline[_mcuType].DataCRC16.ToString("X4")));
                 strbCrc.AppendLine(string.Format("CfgSum : 0x{0}", Global.WriterDataOnline[_mcuType].ConfigChecksum.ToString("X4")));
 
+                _originalConfigItemsDic = new Dictionary<string, string>(_configItemsDic);
                 // When CfgSize is 0 there is no config area on the chip, and the config list is
                 // built from data held in ROM instead. It has to be rebuilt here because ROM has
                 // just been replaced.
@@ -1199,13 +1201,13 @@ namespace TALDAREN.Writer
         }
 
         /// <summary>
-        /// A copy of _configItemsDic is taken and compared against the current entries. Differences
+        /// The copy of _configItemsDic taken before the last refill is compared against the current entries. Differences
         /// are listed as old-&gt;new; if the MCU name differs, only the name change is shown.
         /// Nothing is logged when there is no difference.
         /// </summary>
         private void ShowConfigChangeInfos()
         {
-            Dictionary<string, string> originalConfigItemsDic = new Dictionary<string, string>(_configItemsDic);
+            Dictionary<string, string> originalConfigItemsDic = _originalConfigItemsDic;
             if (originalConfigItemsDic.Count == 0)
             {
                 return;
