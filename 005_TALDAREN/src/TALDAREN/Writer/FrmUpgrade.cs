@@ -46,6 +46,7 @@ namespace TALDAREN.Writer
         /// set, the timer leaves a disconnected device's status and versions as they are.
         /// </summary>
         private bool _upgradingProgram = false;        //是否正在升级代码
+        private bool _upgradingFont = false;           //是否正在升级字库
 
         /// <summary>
         /// Sent through WriteCodeBuffer after all code pages are written and before leaving upgrade
@@ -104,6 +105,10 @@ namespace TALDAREN.Writer
 
         private void btnFontUpgrade_Click(object sender, EventArgs e)
         {
+            // Ignores clicks while a font or program upgrade is running.
+            if (_upgradingProgram || _upgradingFont)
+                return;
+            _upgradingFont = true;
             SetPosMsg(0, WriterStrings.FontUpgrade);
             Thread t = new Thread(FontUpgrade);
             // The worker copies the UI cultures so the localized strings it logs match the window.
@@ -130,6 +135,7 @@ namespace TALDAREN.Writer
             if (FontData.Length == 0)
             {
                 SetPosMsg(0, WriterStrings.OuputFontUpgradeFail);
+                _upgradingFont = false;
                 return;
             }
             while (FontData.Length > index)
@@ -153,6 +159,7 @@ namespace TALDAREN.Writer
                 {
                     MessageBox.Show(WriterStrings.UpgradeError, WriterStrings.UpgradeError, MessageBoxButtons.OK);
                     SetPosMsg(0, WriterStrings.OuputFontUpgradeFail);
+                    _upgradingFont = false;
                     return;
                 }
                 progress = index * 100 / FontData.Length;
@@ -162,6 +169,7 @@ namespace TALDAREN.Writer
             }
 
             SetPosMsg(100, WriterStrings.OuputFontUpgradeSuccess);
+            _upgradingFont = false;
         }
 
         /// <summary>
@@ -186,8 +194,8 @@ namespace TALDAREN.Writer
 
         private void btnProgUpgrade_Click(object sender, EventArgs e)
         {
-            // Ignores repeat clicks while a program upgrade is running.
-            if (_upgradingProgram)
+            // Ignores repeat clicks while a program or font upgrade is running.
+            if (_upgradingProgram || _upgradingFont)
                 return;
             _upgradingProgram = true;
             SetPosMsg(0, WriterStrings.ProgramUpgrade);
@@ -789,7 +797,8 @@ namespace TALDAREN.Writer
 
                 _firstLoad = true;
             }
-            _devConnectTimer.Enabled = true;
+            if (!IsDisposed)
+                _devConnectTimer.Enabled = true;
         }
 
         private void SetDeviceStatus(bool isConnect)
@@ -1118,6 +1127,11 @@ namespace TALDAREN.Writer
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && _devConnectTimer != null)
+            {
+                _devConnectTimer.Stop();
+                _devConnectTimer.Dispose();
             }
             base.Dispose(disposing);
         }
