@@ -556,7 +556,7 @@ namespace TALDAREN.Writer
             // series and byte addresses otherwise.
             if (_mcuType == McuSeriesType.Mcu0953)
             {
-                addrInfo.StartDataAddr = _addrInfos[dataType].StartDataAddr / 2;
+                addrInfo.StartDataAddr = _addrInfos[dataType].StartDataAddr != -1 ? _addrInfos[dataType].StartDataAddr / 2 : -1;
                 addrInfo.EndDataAddr = _addrInfos[dataType].EndDataAddr / 2;
                 addrInfo.AbandonAddr = _addrInfos[dataType].AbandonAddr != -1 ? _addrInfos[dataType].AbandonAddr / 2 : -1;
             }
