@@ -219,6 +219,13 @@ namespace TALDAREN.Writer
             InfoSize = 0;
             Name = "";
             EEStartAddr = 0;
+            RomStartAddr = 0;
+            McuConfigSeries = null;
+            McuArch = null;
+            McuCrafts = null;
+            EEBitNum = 0;
+            VDDType = 0;
+            CRCType = 0;
         }
     }
 }
