@@ -54,7 +54,9 @@ using System.Collections.Generic;
 			 public  bool SQLiteExe(string sql)
 			{
 			    bool retval = false;
-                QureyResult queryResult = NativeMethod.sqlite_query(Marshal.StringToHGlobalAnsi(sql));
+                IntPtr sqlPtr = Marshal.StringToHGlobalAnsi(sql);
+                QureyResult queryResult = NativeMethod.sqlite_query(sqlPtr);
+                Marshal.FreeHGlobal(sqlPtr);
 			    // A query with no rows or no columns returns false and leaves the previous names
 			    // and values in place.
 			    if (queryResult.nRow > 0 && queryResult.nColumn > 0)
