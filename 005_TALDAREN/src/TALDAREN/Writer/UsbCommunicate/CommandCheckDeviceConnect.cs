@@ -31,7 +31,7 @@ namespace TALDAREN.Writer.UsbCommunicate
             if (NativeMethods.ReadHid(_usbReadData, (uint)AbstractUsbCommand.MAX_INPUT_DATA_LEN) != -1)
             {
                 // A reply whose status byte 1 is zero means not connected.
-                if(_usbReadData[1] == 0)
+                if((_usbReadData[1] ^ _usbReadData[63]) == 0)
                     return false;
                 return true;
             }
