@@ -53,7 +53,7 @@ namespace TALDAREN.Writer.UsbCommunicate
                 maxReadLen = _dataLen - offset;
             }
 
-            _usbWriteData[0] = 9;
+            _usbWriteData[0] = 11;
             _usbWriteData[1] = (byte)CommandType;
             _usbWriteData[2] = (byte)(offset & 0xff);
             _usbWriteData[3] = (byte)((offset >> 8) & 0xff);
