@@ -44,6 +44,7 @@ namespace TALDAREN.Writer.UsbCommunicate
             // On success the reply is already unmasked, which PrintLogInfo relies on.
             if (NativeMethods.ReadHid(_usbReadData, MAX_INPUT_DATA_LEN) != -1 && VerifyCheckSum())
             {
+                PrintLogInfo();
                 return true;
             }
             return false;
