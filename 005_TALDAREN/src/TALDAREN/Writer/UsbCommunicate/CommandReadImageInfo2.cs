@@ -41,6 +41,7 @@ namespace TALDAREN.Writer.UsbCommunicate
             NativeMethods.WriteHid(_usbWriteData, MAX_OUTPUT_DATA_LEN);
             if (NativeMethods.ReadHid(_usbReadData, MAX_INPUT_DATA_LEN) != -1 && VerifyCheckSum())
             {
+                PrintLogInfo();
                 return true;
             }
             return false;
