@@ -34,7 +34,7 @@ namespace TALDAREN.Writer.UsbCommunicate
         public bool ExecuteCommand()
         {
             // Only the series id is reset; on a failed HID read CRC keeps its previous value and
-            // the method still returns true.
+            // the method returns false.
             _seriesId = 0;
             _usbWriteData[0] = 2;
             _usbWriteData[1] = (byte)CommandType;
@@ -51,6 +51,10 @@ namespace TALDAREN.Writer.UsbCommunicate
                 // Both fields are little-endian, series id at bytes 2-3 and CRC at bytes 4-5.
                 _seriesId = (UInt16)(_usbReadData[2] | (_usbReadData[3] << 8));
                 _crc = (UInt16)(_usbReadData[4] | (_usbReadData[5] << 8));
+            }
+            else
+            {
+                return false;
             }
             return true;
         }
