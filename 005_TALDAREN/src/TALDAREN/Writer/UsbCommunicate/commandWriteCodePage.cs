@@ -87,13 +87,17 @@ namespace TALDAREN.Writer.UsbCommunicate
                 EncryptedWriteDatas();
 
                 NativeMethods.WriteHid(_usbWriteData, MAX_OUTPUT_DATA_LEN);
-                // A failed HID read is not treated as an error; the next chunk is still sent.
+                // A failed HID read ends the write and reports failure.
                 if (NativeMethods.ReadHid(_usbReadData, MAX_INPUT_DATA_LEN) != -1)
                 {
                     if (!Verify())
                     {
                         return false;
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             return true;
