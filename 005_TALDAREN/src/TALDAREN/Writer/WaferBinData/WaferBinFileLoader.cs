@@ -188,12 +188,24 @@ namespace TALDAREN.Writer.WaferBinData
 
         private bool ReadEncryptedFile()
         {
-            List<byte> datas = new List<byte>();
-            WaferBinFileEncryptor.DecryptFile(_fileName, datas, "DECRYPTION_PASSWORD_PLACEHOLDER");
-            _length = datas.Count;
-            _datas = datas.ToArray();
-            _loadfileDataEvent.Set();
-            return true;
+            try
+            {
+                List<byte> datas = new List<byte>();
+                WaferBinFileEncryptor.DecryptFile(_fileName, datas, "DECRYPTION_PASSWORD_PLACEHOLDER");
+                _length = datas.Count;
+                _datas = datas.ToArray();
+                return true;
+            }
+            catch
+            {
+                _length = 0;
+                _datas = null;
+                return false;
+            }
+            finally
+            {
+                _loadfileDataEvent.Set();
+            }
         }
 
         private void SetWaferData(int offset, WaferBinDataBase waferData)
