@@ -383,7 +383,17 @@ namespace TALDAREN.Writer
                 tempRadioButtonIndex++;
             }
 
-            if (curDataBase.ValidBootArea)
+            // No choice matches the stored bits: fall back to the first choice, as the table
+            // builder does.
+            if (tempRadioButtonIndex >= curDataBase.CfgAttrList.Count && curDataBase.CfgAttrList.Count > 0)
+            {
+                tempRadioButtonIndex = 0;
+                SetConfigDatas(0, curDataBase);
+                _curCfgDataTable[cfgIndex].SelRadioAttrIndex = 0;
+                _curCfgDataTable[cfgIndex].Path = _curCfgDataTable[cfgIndex].CfgId + "//" + _curCfgDataTable[cfgIndex].RadioAttrList[0];
+            }
+
+            if (curDataBase.ValidBootArea && tempRadioButtonIndex < curDataBase.CfgAttrList.Count)
             {
                 _curCfgDataTable[cfgIndex].RomDifSize = curDataBase.CfgAttrList[tempRadioButtonIndex].RomDifSize;
                 _curCfgDataTable[cfgIndex].BootRomSize = curDataBase.CfgAttrList[tempRadioButtonIndex].BootRomSize;
