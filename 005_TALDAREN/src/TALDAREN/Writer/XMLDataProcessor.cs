@@ -165,6 +165,7 @@ namespace TALDAREN.Writer
                                             // come before InheritSeries. Otherwise deletions match
                                             // nothing and the inherited config holds only its
                                             // added items.
+                                            inheritMaskDatas = new List<DataPosition>();
                                             ReadInheritSeriesNode(reader, curMcuCfg.ConfigDataBaseList, inheritMaskDatas);
                                             if (inheritMaskDatas.Count > 0)
                                             {
@@ -737,11 +738,13 @@ namespace TALDAREN.Writer
                 {
                     if (!changeInfoList[changeInfoIndex].IsDelAll)//不删除整个块
                     {
-                        // Only Id and Describe carry over to a rebuilt block. ValidBootArea and
-                        // DisplayType keep whatever a new ConfigDataBase starts with.
+                        // Id, Describe, ValidBootArea and DisplayType carry over to a rebuilt
+                        // block.
                         ConfigDataBase cfgDataBase = new ConfigDataBase();
                         cfgDataBase.Id = baseCfgDatas[i].Id;
                         cfgDataBase.Describe = baseCfgDatas[i].Describe;
+                        cfgDataBase.ValidBootArea = baseCfgDatas[i].ValidBootArea;
+                        cfgDataBase.DisplayType = baseCfgDatas[i].DisplayType;
                         for (col = 0; col < changeInfoList[changeInfoIndex].AttrStateList.Count; col++)
                         {
                             if (changeInfoList[changeInfoIndex].AttrStateList[col]
