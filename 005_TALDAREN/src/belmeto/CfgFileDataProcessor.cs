@@ -229,7 +229,11 @@ namespace belmeto
                     bw.Close();
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Global.ShowMessage(ex.Message);
+                throw;
+            }
         }
         private List<byte> FormatDatas()
         {
