@@ -47,8 +47,8 @@ namespace belmeto
         }
 
         /// <summary>
-        /// The button's DialogResult is OK, so the dialog closes with OK whether or not parsing
-        /// succeeds.
+        /// The button's DialogResult is OK, so the dialog closes with OK only when parsing
+        /// succeeds; otherwise it stays open.
         /// </summary>
         private void btnDownload_Click(object sender, EventArgs e)
         {
@@ -62,6 +62,7 @@ namespace belmeto
             else
             {
                 Global.ShowMessage("烧写次数限制数据格式不正确，请重新输入！");
+                base.DialogResult = DialogResult.None;
             }
         }
 
