@@ -173,7 +173,7 @@ namespace belmeto
                                         this._addrInfos[DataType.Eeprom].EndDataAddr = lineAddr;
                                     }
                                 }
-                                else
+                                else if (lineAddr >= walkAddr)
                                 {
                                     this._addrInfos[DataType.Eeprom].AbandonAddr = lineAddr;
                                     exitWalk = true;
@@ -241,7 +241,7 @@ namespace belmeto
                             {
                                 upAddress += (Convert.ToByte(data.Substring(i * 2, 2), 16) << (((dataLen - 1) - i) * 8));
                             }
-                            upAddress <<= (upAddrCount * 16);
+                            upAddress <<= 16;
                             upAddrCount++;
                             continue;
                         }
