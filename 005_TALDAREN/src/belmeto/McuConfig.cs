@@ -513,8 +513,8 @@ namespace belmeto
                 }
 
                 // When no option matches, selIndex equals CfgAttrList.Count here, so the lookup
-                // below would go out of range.
-                if (cfgDataBase.ValidBootArea)
+                // below is skipped.
+                if (cfgDataBase.ValidBootArea && selIndex < cfgDataBase.CfgAttrList.Count)
                 {
                     _currCfgDataTable[cfgIndex].RomDifSize = cfgDataBase.CfgAttrList[selIndex].RomDifSize;
                     _currCfgDataTable[cfgIndex].BootRomSize = cfgDataBase.CfgAttrList[selIndex].BootRomSize;
