@@ -108,15 +108,14 @@ namespace belmeto
         }
 
         /// <summary>
-        /// Substring match on the key, so the first entry whose key contains the text wins. With
-        /// keys "AB1,AB12", "AB1" also matches "AB12", and the result depends on dictionary
-        /// enumeration order. Returns null when nothing matches.
+        /// Matches the text as the whole key or as one whole item of a comma-separated key, so
+        /// "AB1" does not match a key that only holds "AB12". Returns null when nothing matches.
         /// </summary>
         public List<ConfigDataBase> GetConfigDataBaseList(String mcuCfgSeries)
         {
             foreach (KeyValuePair<String, McuConfig> item in _configSet)
             {
-                if (item.Key.Contains(mcuCfgSeries))
+                if (item.Key == mcuCfgSeries || Array.IndexOf(item.Key.Split(','), mcuCfgSeries) >= 0)
                 {
                     return item.Value.ConfigDataBaseList;
                 }
