@@ -63,10 +63,10 @@ namespace TALDAREN.Writer
         {
             bool ret = false;
 
-            // This unmanaged copy of the SQL text is never freed, so each call leaks one HGlobal
-            // block.
+            // The unmanaged copy of the SQL text is freed as soon as the query has run.
             IntPtr sqlPointer = Marshal.StringToHGlobalAnsi(sql);
             QureyResult result = NativeMethod.sqlite_query(sqlPointer);
+            Marshal.FreeHGlobal(sqlPointer);
 
             if(result.nRow > 0 && result.nColumn > 0)
             {

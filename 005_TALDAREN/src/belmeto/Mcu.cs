@@ -730,7 +730,9 @@ namespace belmeto
         public bool SQLiteExe(string sql)
         {
             bool queryResult = false;
-            QureyResult result = NativeMethod.sqlite_query(Marshal.StringToHGlobalAnsi(sql));
+            IntPtr sqlPtr = Marshal.StringToHGlobalAnsi(sql);
+            QureyResult result = NativeMethod.sqlite_query(sqlPtr);
+            Marshal.FreeHGlobal(sqlPtr);
             if (result.nRow > 0 && result.nColumn > 0)
             {
                 // The native buffer holds the column names followed by each row in order. 2 rows
