@@ -225,10 +225,11 @@ namespace TALDAREN.Writer
                                             _addrInfos[DataType.Eeprom].EndDataAddr = addr;
                                         }
                                     }
-                                    else
+                                    else if (addr >= eeEndAddr)
                                     {
-                                        // The first byte outside the window ends the whole scan
-                                        // and is kept as the rejected address.
+                                        // The first byte past the window ends the whole scan
+                                        // and is kept as the rejected address; bytes of the
+                                        // first record below the window start are passed over.
                                         _addrInfos[DataType.Eeprom].AbandonAddr = addr;
                                         isBreak = true;
                                         break;
