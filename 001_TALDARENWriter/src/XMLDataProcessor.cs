@@ -808,8 +808,8 @@ namespace TALDAREN.Writer
         private void DelCfgDataBase(List<ConfigDataBase> baseCfgDatas, List<InheritChangeInfo> changeInfoList, List<ConfigDataBase> cfgDatas)
         {
             // The result follows base order. A config with no change record is cloned whole, and
-            // one marked delAll is left out. Otherwise a new config with the same Id and Describe
-            // gets clones of the attrs still marked 1, in base order.
+            // one marked delAll is left out. Otherwise a new config with the same Id, Describe and
+            // ValidBootArea gets clones of the attrs still marked 1, in base order.
             int indexCfgBase = 0;
             int indexCfgAttr = 0;
             int indexChgInfo = 0;
@@ -833,6 +833,7 @@ namespace TALDAREN.Writer
                         ConfigDataBase cfgDatabase = new ConfigDataBase();
                         cfgDatabase.Id = baseCfgDatas[indexCfgBase].Id;
                         cfgDatabase.Describe = baseCfgDatas[indexCfgBase].Describe;
+                        cfgDatabase.ValidBootArea = baseCfgDatas[indexCfgBase].ValidBootArea;
                         // AttrStateList was sized from the base attr count when the del node was
                         // read.
                         for (indexCfgAttr = 0; indexCfgAttr < changeInfoList[indexChgInfo].AttrStateList.Count; indexCfgAttr++)

@@ -727,6 +727,7 @@ namespace belmeto
                         ConfigDataBase cfgData = new ConfigDataBase();
                         cfgData.Id = baseCfgDatas[cfgIndex].Id;
                         cfgData.Describe = baseCfgDatas[cfgIndex].Describe;
+                        cfgData.ValidBootArea = baseCfgDatas[cfgIndex].ValidBootArea;
                         for (attrIndex = 0; attrIndex < changeInfoList[changeIndex].AttrStateList.Count; attrIndex++)
                         {
                             if (changeInfoList[changeIndex].AttrStateList[attrIndex] == 1)
