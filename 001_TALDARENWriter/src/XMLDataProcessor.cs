@@ -151,13 +151,11 @@ namespace TALDAREN.Writer
         /// <returns></returns>
         public List<ConfigDataBase> GetConfigDataBaseList(string mcuCfgSeries)
         {
-            // Matching is by substring, not equality, and the first key in dictionary enumeration
-            // order that contains mcuCfgSeries wins. For example, "A1" also matches a key "A10".
-            // An empty string matches the first key, null throws, and null is returned when no key
-            // matches.
+            // The text matches the whole key or one whole item of a comma-separated key, so "A1"
+            // does not match a key "A10". Null is returned when no key matches.
             foreach (KeyValuePair<string, List<ConfigDataBase>> item in _configSet)
             {
-                if (item.Key.Contains(mcuCfgSeries))//字典中的key去匹配指定的mcuCfgSeries
+                if (item.Key == mcuCfgSeries || Array.IndexOf(item.Key.Split(','), mcuCfgSeries) >= 0)//字典中的key去匹配指定的mcuCfgSeries
                 {
                     return item.Value;
                 }
@@ -172,11 +170,10 @@ namespace TALDAREN.Writer
         /// <returns></returns>
         public ConfigDataBaseInfo GetConfigParamInfo(string mcuCfgSeries)
         {
-            // Same substring rule as GetConfigDataBaseList: the first containing key wins, and
-            // null is returned when none matches.
+            // Same matching as GetConfigDataBaseList, and null is returned when none matches.
             foreach (KeyValuePair<string, ConfigDataBaseInfo> item in _configParamInfoSet)
             {
-                if (item.Key.Contains(mcuCfgSeries))//字典中的key去匹配指定的mcuCfgSeries
+                if (item.Key == mcuCfgSeries || Array.IndexOf(item.Key.Split(','), mcuCfgSeries) >= 0)//字典中的key去匹配指定的mcuCfgSeries
                 {
                     return item.Value;
                 }
