@@ -248,6 +248,12 @@ namespace TALDAREN.Writer
             this.EepromSize = 0;
             this.Name = "";
             this.EEStartAddr = 0;
+            this.McuConfigSeries = null;
+            this.McuArch = null;
+            this.McuCrafts = null;
+            this.EEBitNum = 0;
+            this.VDDType = 0;
+            this.CRCType = 0;
         }
     }
 }
