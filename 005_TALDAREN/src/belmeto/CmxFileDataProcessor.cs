@@ -117,7 +117,7 @@ namespace belmeto
                 this._rollingCodeData.Datas.Clear();
                 for (i = 0; i < this._rollingCodeData.Length; i++)
                 {
-                    this._rollingCodeData.Datas.Add((byte)(0x2C + i));
+                    this._rollingCodeData.Datas.Add(this._allDatas[0x2C + i]);
                 }
             }
             else
