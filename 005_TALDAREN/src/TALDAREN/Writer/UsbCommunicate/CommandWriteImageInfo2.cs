@@ -44,7 +44,7 @@ namespace TALDAREN.Writer.UsbCommunicate
 
             var mirror = System.Text.Encoding.GetEncoding("gb2312").GetBytes(cfgParams.ImageAnnotation);
             // The GB2312 note is written from byte 23, and the reader takes it back from 23..41.
-            for (i = 0; i < mirror.Length; i++) //10字符
+            for (i = 0; i < mirror.Length && i < 20; i++) //10字符
             {
                 _usbWriteData[i + 23] = mirror[i];
             }
