@@ -49,12 +49,13 @@ namespace TALDAREN.Tests
         }
 
         /// <summary>Answers modal dialogs as a user would: a file dialog gets the next queued path and is confirmed;
-        /// a message box is noted and answered No where it asks, else OK.</summary>
+        /// a message box is noted and answered <see cref="Answer"/> (No) where it asks, else OK.</summary>
         sealed class User : IDisposable
         {
             readonly Timer _timer = new Timer { Interval = 50 };
             readonly Queue<string> _paths = new Queue<string>();
             public readonly List<string> Messages = new List<string>();
+            public string Answer = "No";
 
             public User()
             {
@@ -71,14 +72,14 @@ namespace TALDAREN.Tests
                         else if (f.GetType().Name == "MessageBoxForm")
                         {
                             Messages.Add(F<string>(f, "msgbox_text"));
-                            (buttons.FirstOrDefault(b => b.Text == "No") ?? buttons.First()).PerformClick();
+                            (buttons.FirstOrDefault(b => b.Text == Answer) ?? buttons.First()).PerformClick();
                         }
                     }
                 };
                 _timer.Start();
             }
 
-            public void Pick(string path, Action click) { _paths.Enqueue(path); click(); }
+            public void Pick(string path, Action click, params string[] more) { _paths.Enqueue(path); foreach (string m in more) _paths.Enqueue(m); click(); }
             public void Dispose() { _timer.Dispose(); }
         }
 
@@ -171,6 +172,10 @@ namespace TALDAREN.Tests
                 string bad = Hex("bad.hex", Rec(0, 0, 1, 2, 3), Rec(3, 0, 4).Replace(":01000300", ":010003ZZ"), Rec(0, 1));
                 Assert.Throws<FormatException>(() => c.User.Pick(bad, load.PerformClick));
                 Assert.Equal(rom, c.Data.RomDatas);
+                // an EEPROM start inside a record: the record's bytes from the start on are taken
+                c.User.Pick(Hex("ee-mid.hex", Rec(0x41F8, 0, Seq(0x70, 16)), Rec(0, 1)), load.PerformClick);
+                Assert.Equal(Seq(0x78, 8), c.Data.EeDatas.Take(8));
+                Assert.Contains("载入EEPROM数据地址范围：0x4200 - 0x4207", c.Log);
             }
         }
 
@@ -309,6 +314,12 @@ namespace TALDAREN.Tests
                 Assert.Equal(string.Format("程序区CRC校验和:=0x{0:X4}", Global.GetCRC16L_1021(0xFFFF, c.Data.RomDatas)), c.Cfg<Label>("lbCodeCRC").Text);
                 c.User.Pick(file, F<ToolStripButton>(flash, "tsbtnOpen").PerformClick);   // unsaved edit: asked, answered No
                 Assert.Contains("当前数据已修改，需要保存数据吗?", c.User.Messages);
+                Assert.Equal(1, c.Data.RomDatas[0]);
+                Type(box, "A5");                                              // answered Yes: the edit is saved, then the file opened is shown
+                c.User.Answer = "Yes";
+                c.User.Pick(file, F<ToolStripButton>(flash, "tsbtnOpen").PerformClick, New("w6-yes.hex"));
+                c.User.Answer = "No";
+                Assert.StartsWith(":10000000A5020304", File.ReadAllText(New("w6-yes.hex")));
                 Assert.Equal(1, c.Data.RomDatas[0]);
 
                 Type(box, "5A");
