@@ -42,11 +42,15 @@ namespace TALDAREN.Tests
         }
 
         /// <summary>Clicks a button and waits for the last log line, which ends with one of the given texts.</summary>
-        static string Run(FrmUpgrade page, string button, params string[] ends)
+        static string Run(FrmUpgrade page, string button, params string[] ends) { return Run(page, button, () => { }, ends); }
+
+        /// <summary>The same, with what the user does right after the click.</summary>
+        static string Run(FrmUpgrade page, string button, Action then, params string[] ends)
         {
             ListBox log = Ctl<ListBox>(page, "lbLog");
             int lines = log.Items.Count;
             Ctl<Button>(page, button).PerformClick();
+            then();
             PumpUntil(() => log.Items.Count > lines && ends.Any(e => log.Items[log.Items.Count - 1].ToString().EndsWith(e)));
             return log.Items[log.Items.Count - 1].ToString();
         }
@@ -81,7 +85,11 @@ namespace TALDAREN.Tests
                     Global.ProgDataFile2 = good;
                     Global.FontDataFile = font;
 
-                    Assert.EndsWith("程序升级成功！", Run(page, "btnProgUpgrade", "程序升级成功！", "程序升级失败！"));
+                    // the font button pressed while the program upgrade runs is ignored
+                    ListBox log = Ctl<ListBox>(page, "lbLog");
+                    int from = log.Items.Count;
+                    Assert.EndsWith("程序升级成功！", Run(page, "btnProgUpgrade", () => Ctl<Button>(page, "btnFontUpgrade").PerformClick(), "程序升级成功！", "程序升级失败！"));
+                    Assert.DoesNotContain(log.Items.Cast<object>().Skip(from), line => line.ToString().EndsWith("正在升级字库..."));
                     Assert.EndsWith("Boot version: V1.25-250615", hardware.Text);
                     Assert.EndsWith("字库升级成功！", Run(page, "btnFontUpgrade", "字库升级成功！", "字库升级失败！"));
                     Assert.Equal("100/100", Ctl<Label>(page, "label1").Text);
