@@ -78,6 +78,26 @@ namespace TALDAREN.Tests
             finally { File.WriteAllText(dat, kept); }
         }
 
+        /// <summary>With no language stored, the language dialog preselects the system's (here Chinese), so OK changes nothing.</summary>
+        [Fact]
+        public void TheLanguageDialogPreselectsTheSystemLanguageWhenNoneIsStored()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            string stored = Settings.Default.SelectedLanguage;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-CN");
+            Settings.Default.SelectedLanguage = "";
+            try
+            {
+                using (var dialog = new FrmLanguage())
+                    Assert.Equal("zh-CN", ((ComboBox)dialog.Controls.Find("cmbLanguage", true).Single()).SelectedValue);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                Settings.Default.SelectedLanguage = stored;
+            }
+        }
+
         /// <summary>Issues 17, 21: English chosen in the language settings is what Program.Main reads at start: the writer-type
         /// dialog it shows, and the relay's messages, are in English. WriterPro runs in a domain of its own, where it is the entry assembly (so FrmMain
         /// shows that dialog) and its static state stays apart from the other tests; the dialog is read, then cancelled,
