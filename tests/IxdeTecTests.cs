@@ -465,6 +465,10 @@ namespace TALDAREN.Tests
             // Cases is opened by links made from the folder and its case.json (not opened here: they leave this machine)
             Assert.Equal("web+valtatra:open?folder=Sam&name=Sam", CasesLinks.For(dir, CaseLink.ReadCaseJson(dir)).Web);
             Assert.Equal("That report is not in a case folder.", Ixde.Send(w, new { type = "openInCases", id = 11, path = "" }, "error")["message"]);
+            // a case folder asked for itself, its name holding a dot
+            string dotted = Directory.CreateDirectory(Path.Combine(Ixde.Root, "Cases", "J. Smith")).FullName;
+            File.WriteAllText(Path.Combine(dotted, "case.json"), "{ \"name\": \"J. Smith\" }");
+            Assert.Equal(dotted, Ixde.Send(w, new { type = "caseInfo", id = 12, path = dotted }, "ok")["caseFolder"]);
         }
 
         [Fact]
