@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TALDAREN.Tests
 {
-    /// <summary>W2: a chip page (FrmConfiguration in FrmChipDataEditor, in a tab as FrmMain hosts it) lists its series' chips from the database,
+    /// <summary>Choosing a chip: a chip page (FrmConfiguration in FrmChipDataEditor, in a tab as FrmMain hosts it) lists its series' chips from the database,
     /// filters them by typed text, and the chosen chip's data and config.xml words reach the config page, the config-word, hex editor and online pages.</summary>
     public class ChipChoiceTests
     {

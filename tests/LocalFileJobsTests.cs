@@ -14,14 +14,14 @@ using Xunit;
 namespace TALDAREN.Tests
 {
     /// <summary>
-    /// W3-W7, the local file jobs, on the chip pages FrmChipDataEditor builds, hosted in a tab page as the main
+    /// The local file jobs (program files, project files, write options, hex editor, config-word editor), on the chip pages FrmChipDataEditor builds, hosted in a tab page as the main
     /// window hosts them; the file dialogs and message boxes the handlers open are answered by <see cref="User"/>.
     /// Plus the rules they rest on: Intel HEX records, project-file records, config-word bit positions.
     /// </summary>
     public class LocalFileJobsTests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "w3w7-" + Guid.NewGuid().ToString("N"))).FullName;
+        static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "local-files-" + Guid.NewGuid().ToString("N"))).FullName;
 
         static T F<T>(object o, string name) { return (T)o.GetType().GetField(name, Any).GetValue(o); }
         static void Raise(Control c, string on, EventArgs e) { typeof(Control).GetMethod(on, Any).Invoke(c, new object[] { e }); }
@@ -137,7 +137,7 @@ namespace TALDAREN.Tests
         }
 
         [Fact]
-        public void W3_ProgramFilesFillTheCorePagesAndLogTheirRanges()
+        public void ProgramFilesFillTheCorePagesAndLogTheirRanges()
         {
             using (var c = new Chip(McuSeriesType.TALDARENCore))   // TC8F2611: ROM 4096, EE 256 at 0x4200 in a .hex
             {
@@ -180,7 +180,7 @@ namespace TALDAREN.Tests
         }
 
         [Fact]
-        public void W4_ProjectFileReloadsEveryControlAndBuffer()
+        public void ProjectFileReloadsEveryControlAndBuffer()
         {
             using (var c = new Chip(McuSeriesType.MCU51))
             {
@@ -192,8 +192,8 @@ namespace TALDAREN.Tests
                 c.Cfg<TextBox>("tbAnnotation").Text = "PROJ-1";
                 c.Cfg<TextBox>("tbProgramCount").Text = "500";
                 F<List<RadioButtonList>>(c.Editor.FrmCfgDataEditor, "_rblList")[1].Controls.OfType<RadioButton>().Single(r => r.Text == "IO").Checked = true;
-                c.User.Pick(Hex("w4.hex", Rec(0, 0, Seq(0x40, 32)), Rec(0x4000, 0, Seq(0x90, 8))), c.Cfg<Button>("btnLoadFile").PerformClick);
-                string project = New("w4.51Config");
+                c.User.Pick(Hex("project.hex", Rec(0, 0, Seq(0x40, 32)), Rec(0x4000, 0, Seq(0x90, 8))), c.Cfg<Button>("btnLoadFile").PerformClick);
+                string project = New("project.51Config");
                 c.User.Pick(project, c.Cfg<Button>("btnExpCfgFile").PerformClick);
                 byte[] rom = c.Data.RomDatas.ToArray(), ee = c.Data.EeDatas.ToArray();
                 int[] config = c.Data.CfgDataProcessor.ConfigDatas.ToArray();
@@ -213,7 +213,7 @@ namespace TALDAREN.Tests
                 Assert.Equal(labels, c.Labels);
                 Assert.Equal("IO", Shown(c.Cfg<ListView>("lvConfigDisp"))["RST"]);
                 Assert.Contains("已成功载入配置文件: " + project, c.Log);
-                string again = New("w4-again.51Config");
+                string again = New("project-again.51Config");
                 c.User.Pick(again, c.Cfg<Button>("btnExpCfgFile").PerformClick);
                 Assert.Equal(File.ReadAllBytes(project), File.ReadAllBytes(again));
 
@@ -221,13 +221,13 @@ namespace TALDAREN.Tests
                 byte[] old = File.ReadAllBytes(project);
                 int at = Encoding.ASCII.GetString(old).IndexOf("fileversion=1.0", StringComparison.Ordinal) + "fileversion=1.".Length;
                 old[at] = (byte)'9';
-                c.User.Pick(Put("w4-old.51Config", old), c.Cfg<Button>("btnLoadCfgFile").PerformClick);
+                c.User.Pick(Put("project-old.51Config", old), c.Cfg<Button>("btnLoadCfgFile").PerformClick);
                 Assert.Contains("配置文件版本与当前软件文件版本不一致，请确认！", c.Log);
             }
         }
 
         [Fact]
-        public void W5_WriteOptionsRollingCodeAnnotationAndCountFollowTheControls()
+        public void WriteOptionsRollingCodeAnnotationAndCountFollowTheControls()
         {
             using (var c = new Chip(McuSeriesType.ARM))                       // TM3F030F4: no EE, VDDTYPE 21 = POWER 0, 2, 4
             {
@@ -293,14 +293,14 @@ namespace TALDAREN.Tests
         }
 
         [Fact]
-        public void W6_HexEditorPagesOpenEditFillAndSave()
+        public void HexEditorPagesOpenEditFillAndSave()
         {
             using (var c = new Chip(McuSeriesType.MCU51))                     // T51F3201: ROM 8192, EE 512
             {
                 FrmHexEditor flash = c.Editor.FrmflashEditor;
                 HexBox box = F<HexBox>(flash, "hexBox");
                 c.Show(flash);
-                string file = Hex("w6.hex", Rec(0, 0, Seq(1, 16)), Rec(0x1FF8, 0, Seq(0x30, 8)), Rec(0x2000, 0, 0xEE), Rec(0, 1));
+                string file = Hex("flash.hex", Rec(0, 0, Seq(1, 16)), Rec(0x1FF8, 0, Seq(0x30, 8)), Rec(0x2000, 0, 0xEE), Rec(0, 1));
                 c.User.Pick(file, F<ToolStripButton>(flash, "tsbtnOpen").PerformClick);
                 Assert.Equal(Seq(1, 16), c.Data.RomDatas.Take(16));
                 Assert.Equal(Seq(0x30, 8), c.Data.RomDatas.Skip(0x1FF8));
@@ -317,14 +317,14 @@ namespace TALDAREN.Tests
                 Assert.Equal(1, c.Data.RomDatas[0]);
                 Type(box, "A5");                                              // answered Yes: the edit is saved, then the file opened is shown
                 c.User.Answer = "Yes";
-                c.User.Pick(file, F<ToolStripButton>(flash, "tsbtnOpen").PerformClick, New("w6-yes.hex"));
+                c.User.Pick(file, F<ToolStripButton>(flash, "tsbtnOpen").PerformClick, New("flash-yes.hex"));
                 c.User.Answer = "No";
-                Assert.StartsWith(":10000000A5020304", File.ReadAllText(New("w6-yes.hex")));
+                Assert.StartsWith(":10000000A5020304", File.ReadAllText(New("flash-yes.hex")));
                 Assert.Equal(1, c.Data.RomDatas[0]);
 
                 Type(box, "5A");
                 byte[] edited = c.Data.RomDatas.ToArray();
-                string saved = New("w6-saved.hex");
+                string saved = New("flash-saved.hex");
                 c.User.Pick(saved, F<ToolStripButton>(flash, "tsbtnSave").PerformClick);
                 F<ToolStripMenuItem>(flash, "tsmiFill0").PerformClick();
                 Assert.All(c.Data.RomDatas, b => Assert.Equal(0, b));
@@ -339,7 +339,7 @@ namespace TALDAREN.Tests
                 byte[] random = c.Data.EeDatas.ToArray();
                 Assert.Equal(512, random.Length);
                 Assert.Contains(random, b => b != 0xFF);
-                string bin = New("w6-ee.bin");
+                string bin = New("ee.bin");
                 c.User.Pick(bin, F<ToolStripButton>(ee, "tsbtnSave").PerformClick);
                 F<ToolStripMenuItem>(ee, "tsmiFillDefault").PerformClick();
                 Assert.All(c.Data.EeDatas, b => Assert.Equal(0xFF, b));
@@ -354,13 +354,13 @@ namespace TALDAREN.Tests
                 Assert.Same(c.Pages, boot.Parent.Parent);
                 Assert.Equal(new[] { 6144, 2048 }, new[] { c.Data.RomDatas.Count, c.Data.BootRomDatas.Count });
                 c.Show(boot);
-                c.User.Pick(Put("w6-boot.bin", Seq(0x60, 4)), F<ToolStripButton>(boot, "tsbtnOpen").PerformClick);
+                c.User.Pick(Put("boot.bin", Seq(0x60, 4)), F<ToolStripButton>(boot, "tsbtnOpen").PerformClick);
                 Assert.Equal(Seq(0x60, 4).Concat(new byte[] { 0xFF }), c.Data.BootRomDatas.Take(5));
             }
         }
 
         [Fact]
-        public void W7_ConfigEditorGridChangesLoadsExportsAndResetsConfigWords()
+        public void ConfigEditorGridChangesLoadsExportsAndResetsConfigWords()
         {
             using (var c = new Chip(McuSeriesType.ARM))                       // TARM3: RDP, USER, BOR, DATA, WRP
             {
@@ -388,7 +388,7 @@ namespace TALDAREN.Tests
                 string crc = c.Cfg<Label>("lbConfigCRC").Text;
                 Assert.Equal(string.Format("配置区CRC校验和:=0x{0:X4}", Global.GetCRC16L_1021(c.Data.CodeCRC16, words.Select(w => (byte)w))), crc);
 
-                string file = New("w7.hex");
+                string file = New("config.hex");
                 c.User.Pick(file, F<Button>(ed, "btnExport").PerformClick);
                 Assert.Equal(":0800000055FEEFBEFFFFFFFFFC\r\n:00000001FF", File.ReadAllText(file));
                 F<Button>(ed, "btnReset").PerformClick();

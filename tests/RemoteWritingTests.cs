@@ -14,7 +14,7 @@ using Xunit;
 
 namespace TALDAREN.Tests
 {
-    // W14: the server program, a FrmClient as remote writer client (simulated writer), a FrmClient as local client, on loopback.
+    // Remote writing: the server program, a FrmClient as remote writer client (simulated writer), a FrmClient as local client, on loopback.
     public class RemoteWritingTests
     {
         static T Find<T>(Form f, string name) where T : Control { return (T)f.Controls.Find(name, true)[0]; }

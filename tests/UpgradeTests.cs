@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TALDAREN.Tests
 {
-    /// <summary>W12: firmware and font upgrade on the upgrade page of the main window, against the simulated writer.</summary>
+    /// <summary>Firmware and font upgrade on the upgrade page of the main window, against the simulated writer.</summary>
     public class UpgradeTests
     {
         static T Ctl<T>(Control parent, string name) where T : Control { return (T)parent.Controls.Find(name, true).Single(); }

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace TALDAREN.Tests
 {
-    /// <summary>W8-W11, W13: the writer jobs clicked in the TALDAREN tab of the main window, against the simulated writer.</summary>
+    /// <summary>The writer jobs (slot write, slot info, erase, online read/verify/sync, writer ID and version) clicked in the TALDAREN tab of the main window, against the simulated writer.</summary>
     public class WriterJobsTests
     {
         const McuSeriesType Mcu = McuSeriesType.TALDARENCore;

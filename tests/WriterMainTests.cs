@@ -13,8 +13,8 @@ using Xunit;
 
 namespace TALDAREN.Tests
 {
-    /// <summary>W1: the main window hosts one borderless page per window named in system.info and shows the progress jobs raise.
-    /// Issue 4: the start path (system.info read by Program, one tab per window, the writer type kept in data.dat).</summary>
+    /// <summary>The main window hosts one borderless page per window named in system.info and shows the progress jobs raise.
+    /// The start path (system.info read by Program, one tab per window, the writer type kept in data.dat).</summary>
     public class WriterMainTests
     {
         [Fact]
@@ -98,7 +98,7 @@ namespace TALDAREN.Tests
             }
         }
 
-        /// <summary>Issues 17, 21: English chosen in the language settings is what Program.Main reads at start: the writer-type
+        /// <summary>English chosen in the language settings is what Program.Main reads at start: the writer-type
         /// dialog it shows, and the relay's messages, are in English. WriterPro runs in a domain of its own, where it is the entry assembly (so FrmMain
         /// shows that dialog) and its static state stays apart from the other tests; the dialog is read, then cancelled,
         /// so the main window closes and Main returns.</summary>
