@@ -1,6 +1,6 @@
 /* Stand-in for the native SqlciperDll.dll that NativeMethod (001 NativeMethod.cs) P/Invokes:
  * one SQLCipher connection on Debian's libsqlcipher; queries return sqlite3_get_table results
- * (first row the column names) in the QureyResult layout of 001 XMLDataProcessor.2.cs. */
+ * (first row the column names) in the QureyResult layout of 001 Types.cs. */
 #define SQLITE_HAS_CODEC 1
 #include <sqlcipher/sqlite3.h>
 #include <string.h>
