@@ -143,7 +143,7 @@ namespace IxdeTec
             catch (Exception e) { Native.Log("Later: " + e.Message); }
         }
 
-        bool RunMore04(string type, Dictionary<string, object> d)
+        bool RunRest(string type, Dictionary<string, object> d)
         {
             switch (type)
             {
@@ -319,7 +319,7 @@ namespace IxdeTec
             catch (Exception e) { Native.Log("Side drag show: " + e.Message); }
         }
 
-        void OnPageReady04()
+        void OnPageReadyUpdater()
         {
             UpdateHelper.SayReady();
             // A page reload raises ready again; only the first one sets up the updater, timers and

@@ -202,7 +202,7 @@ namespace IxdeTec {
                         Post(Msg.Of("reloaded", "at", Native.Iso(reloadedAt)));
                         reloadedAt = DateTime.MinValue;
                     }
-                    OnPageReady04();
+                    OnPageReadyUpdater();
                     // The launch file or launch error is sent once only, not again after a reload.
                     if (!launchSent && !string.IsNullOrEmpty(launchPath)) {
                         launchSent = true;
@@ -679,7 +679,7 @@ namespace IxdeTec {
                     Post(Phrases.Message());
                     return true;
                 default:
-                    return RunMore04(type, d);
+                    return RunRest(type, d);
             }
         }
 
