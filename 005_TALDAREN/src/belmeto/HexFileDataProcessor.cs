@@ -214,7 +214,6 @@ namespace belmeto
 
                 string lineRead;
                 string data;
-                int upAddrCount = 0;
                 //警告标志，它是指示是否提示警告：同一个地址写入多次数据。
                 bool isWarning = false;
 
@@ -242,7 +241,6 @@ namespace belmeto
                                 upAddress += (Convert.ToByte(data.Substring(i * 2, 2), 16) << (((dataLen - 1) - i) * 8));
                             }
                             upAddress <<= 16;
-                            upAddrCount++;
                             continue;
                         }
 
