@@ -151,13 +151,11 @@ namespace TALDAREN.Writer
         /// <returns></returns>
         public List<ConfigDataBase> GetConfigDataBaseList(string mcuCfgSeries)
         {
-            // Matching is by substring, not equality, and the first key in dictionary enumeration
-            // order that contains mcuCfgSeries wins. For example, "A1" also matches a key "A10".
-            // An empty string matches the first key, null throws, and null is returned when no key
-            // matches.
+            // The text matches the whole key or one whole item of a comma-separated key, so "A1"
+            // does not match a key "A10". Null is returned when no key matches.
             foreach (KeyValuePair<string, List<ConfigDataBase>> item in _configSet)
             {
-                if (item.Key.Contains(mcuCfgSeries))//字典中的key去匹配指定的mcuCfgSeries
+                if (item.Key == mcuCfgSeries || Array.IndexOf(item.Key.Split(','), mcuCfgSeries) >= 0)//字典中的key去匹配指定的mcuCfgSeries
                 {
                     return item.Value;
                 }
@@ -172,11 +170,10 @@ namespace TALDAREN.Writer
         /// <returns></returns>
         public ConfigDataBaseInfo GetConfigParamInfo(string mcuCfgSeries)
         {
-            // Same substring rule as GetConfigDataBaseList: the first containing key wins, and
-            // null is returned when none matches.
+            // Same matching as GetConfigDataBaseList, and null is returned when none matches.
             foreach (KeyValuePair<string, ConfigDataBaseInfo> item in _configParamInfoSet)
             {
-                if (item.Key.Contains(mcuCfgSeries))//字典中的key去匹配指定的mcuCfgSeries
+                if (item.Key == mcuCfgSeries || Array.IndexOf(item.Key.Split(','), mcuCfgSeries) >= 0)//字典中的key去匹配指定的mcuCfgSeries
                 {
                     return item.Value;
                 }
@@ -808,8 +805,8 @@ namespace TALDAREN.Writer
         private void DelCfgDataBase(List<ConfigDataBase> baseCfgDatas, List<InheritChangeInfo> changeInfoList, List<ConfigDataBase> cfgDatas)
         {
             // The result follows base order. A config with no change record is cloned whole, and
-            // one marked delAll is left out. Otherwise a new config with the same Id and Describe
-            // gets clones of the attrs still marked 1, in base order.
+            // one marked delAll is left out. Otherwise a new config with the same Id, Describe and
+            // ValidBootArea gets clones of the attrs still marked 1, in base order.
             int indexCfgBase = 0;
             int indexCfgAttr = 0;
             int indexChgInfo = 0;
@@ -833,6 +830,7 @@ namespace TALDAREN.Writer
                         ConfigDataBase cfgDatabase = new ConfigDataBase();
                         cfgDatabase.Id = baseCfgDatas[indexCfgBase].Id;
                         cfgDatabase.Describe = baseCfgDatas[indexCfgBase].Describe;
+                        cfgDatabase.ValidBootArea = baseCfgDatas[indexCfgBase].ValidBootArea;
                         // AttrStateList was sized from the base attr count when the del node was
                         // read.
                         for (indexCfgAttr = 0; indexCfgAttr < changeInfoList[indexChgInfo].AttrStateList.Count; indexCfgAttr++)

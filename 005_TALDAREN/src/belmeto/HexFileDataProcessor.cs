@@ -173,7 +173,7 @@ namespace belmeto
                                         this._addrInfos[DataType.Eeprom].EndDataAddr = lineAddr;
                                     }
                                 }
-                                else
+                                else if (lineAddr >= walkAddr)
                                 {
                                     this._addrInfos[DataType.Eeprom].AbandonAddr = lineAddr;
                                     exitWalk = true;
@@ -214,7 +214,6 @@ namespace belmeto
 
                 string lineRead;
                 string data;
-                int upAddrCount = 0;
                 //警告标志，它是指示是否提示警告：同一个地址写入多次数据。
                 bool isWarning = false;
 
@@ -241,8 +240,7 @@ namespace belmeto
                             {
                                 upAddress += (Convert.ToByte(data.Substring(i * 2, 2), 16) << (((dataLen - 1) - i) * 8));
                             }
-                            upAddress <<= (upAddrCount * 16);
-                            upAddrCount++;
+                            upAddress <<= 16;
                             continue;
                         }
 
