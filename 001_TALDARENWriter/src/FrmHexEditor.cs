@@ -323,9 +323,9 @@ namespace TALDAREN.Writer
         }
 
         /// <summary>
-        /// Returns Cancel when the user cancels or a requested save is not done, and callers abort on that alone. Yes and No
-        /// discard the current provider after the optional save. OK means there were no edits or no
-        /// provider.
+        /// Returns Cancel when the user cancels or a requested save is not done, and callers abort
+        /// on that alone. Yes and No discard the current provider after the optional save. OK means
+        /// there were no edits or no provider.
         /// </summary>
         private DialogResult CloseFile()
         {
