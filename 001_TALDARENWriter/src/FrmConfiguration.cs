@@ -1017,7 +1017,6 @@ namespace TALDAREN.Writer
             if (UpdateConfigEditorView != null)
             {
                 UpdateConfigEditorView();
-                return;
             }
 
             // 刷新CRC和校验和
