@@ -121,8 +121,8 @@ namespace belmeto
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(699, 469);
-            this.Controls.Add(this.panel1);
             this.Controls.Add(this.dgvCfgEditor);
+            this.Controls.Add(this.panel1);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "FrmConfig";
             this.Text = "芯片设置";
