@@ -169,6 +169,12 @@ namespace TALDAREN.Tests
                 // a .cmx of a chip not in the list touches nothing; a .hex with a bad record is refused before any byte is taken
                 c.User.Pick(Cmx("other.cmx", "XX9999", new byte[4], new byte[4096], new byte[256]), load.PerformClick);
                 Assert.Contains("不支持芯片XX9999，请重新选择文件！", c.Log);
+                // nor does one shorter than its header; one held open by another writer reports that, not a null reader
+                c.User.Pick(Put("short.cmx", Encoding.ASCII.GetBytes("TC8F2611!").Concat(new byte[91]).ToArray()), load.PerformClick);
+                Assert.Contains("不支持芯片，请重新选择文件！", c.Log);
+                string held = Cmx("held.cmx", "TC8F2611", new byte[4], new byte[4096], new byte[256]);
+                using (File.Open(held, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    Assert.Throws<IOException>(() => c.User.Pick(held, load.PerformClick));
                 string bad = Hex("bad.hex", Rec(0, 0, 1, 2, 3), Rec(3, 0, 4).Replace(":01000300", ":010003ZZ"), Rec(0, 1));
                 Assert.Throws<FormatException>(() => c.User.Pick(bad, load.PerformClick));
                 Assert.Equal(rom, c.Data.RomDatas);

@@ -243,12 +243,13 @@ namespace TALDAREN.Writer
             BinaryReader br = null;
             try
             {
-                // If opening fails, br stays null and the read loop below throws
-                // NullReferenceException.
+                // An open failure (missing or locked file) is passed on to the caller with its own
+                // cause, as the bin and hex readers pass theirs.
                 br = new BinaryReader(File.Open(_fileName, FileMode.Open, FileAccess.Read, FileShare.Read));
             }
             catch (System.Exception)
             {
+                throw;
             }
 
             try
@@ -268,6 +269,12 @@ namespace TALDAREN.Writer
         {
             _romLen = 0;
             _eedatasLen = 0;
+            // A file shorter than the header holds no chip's image, and is refused as one.
+            if (_allDatas.Count < RomDataOffset)
+            {
+                _isSupportCurMcu = false;
+                return _isSupportCurMcu;
+            }
 
             StringBuilder sb = new StringBuilder();
             // The name ends at the first '!' (0x21) or after 16 characters, whichever comes first.

@@ -161,6 +161,9 @@ namespace belmeto
         /// <returns></returns>
         private bool UpdateMcuInfo()
         {
+            // 文件短于文件头，不是任何芯片的镜像
+            if (this._allDatas.Count < CmxFileDataProcessor.RomDataOffset)
+                return false;
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < CmxFileDataProcessor.ConfigDataOffset; i++)
             {

@@ -219,8 +219,7 @@ namespace TALDAREN.Writer
         }
 
         /// <summary>
-        /// An open failure is swallowed, leaving binaryReader null, so the read below then throws
-        /// NullReferenceException.
+        /// An open failure (missing or locked file) is passed on to the caller with its own cause.
         /// </summary>
         private void ReadFileData()
         {
@@ -231,6 +230,7 @@ namespace TALDAREN.Writer
             }
             catch(Exception)
             {
+                throw;
             }
             try
             {
@@ -254,6 +254,12 @@ namespace TALDAREN.Writer
         {
             _romLen = 0;
             _eedatasLen = 0;
+            // A file shorter than the header holds no chip's image, and is refused as one.
+            if (_allDatas.Count < RomDataOffset)
+            {
+                _isSupportCurMcu = false;
+                return _isSupportCurMcu;
+            }
             StringBuilder curMcuName = new StringBuilder();
 
             for (int i = 0; i < 32; i++)
