@@ -466,6 +466,9 @@ namespace TALDAREN.Tests
                 var shown = Shown(c.Cfg<ListView>("lvConfigDisp"));
                 Assert.Equal(new[] { "IO", "0x1234" }, new[] { shown["RST"], shown["ID"] });
                 Assert.DoesNotContain("版本", c.Log);
+                // a file cut before its last comma ends its value at the file's end
+                c.User.Pick(Put("cut.51Config", Encoding.UTF8.GetBytes("TextBox@tbAnnotation=CUT")), c.Cfg<Button>("btnLoadCfgFile").PerformClick);
+                Assert.Equal("CUT", c.Cfg<TextBox>("tbAnnotation").Text);
             }
         }
 

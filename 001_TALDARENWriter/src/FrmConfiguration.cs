@@ -1703,15 +1703,15 @@ namespace TALDAREN.Writer
         }
         private List<byte> ReadBytes(Stream stream, byte delimiter)
         {
-            byte current;
+            int current;
             List<byte> byteList = new List<byte>();
-            // ReadByte returns -1 at end of stream, and the cast turns it into 255. A file missing
-            // its delimiter never matches 0x40, 0x3D or 0x2C, so the loop keeps going.
-            current = (byte)stream.ReadByte();
-            while (current != delimiter)
+            // ReadByte returns -1 at end of stream, which also ends the value: a file missing its
+            // last delimiter gives the bytes up to its end.
+            current = stream.ReadByte();
+            while (current != delimiter && current != -1)
             {
-                byteList.Add(current);
-                current = (byte)stream.ReadByte();
+                byteList.Add((byte)current);
+                current = stream.ReadByte();
             }
             return byteList;
         }
