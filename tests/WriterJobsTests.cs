@@ -130,6 +130,9 @@ namespace TALDAREN.Tests
                 byte option2 = Convert.ToByte(Get<Label>(cfg, "lbWrCfgValue").Text.Split('=')[1].Substring(6, 2), 16);
                 Run(button("btnEraseAll"), log, "擦除所有烧录位信息完毕");
 
+                Get<TextBox>(cfg, "tbProgramCount").Text = "";                     // an empty count is logged, the slot stays empty
+                Run(button("btnWriteData"), log, Assert.Throws<FormatException>(() => Convert.ToUInt32("")).Message);
+                Get<TextBox>(cfg, "tbProgramCount").Text = "100";
                 Run(button("btnWriteData"), log, "写入指定烧录位信息完毕");
                 WriterDataProcessor data = Global.WriterData[Mcu];
                 string info = Run(button("btnReadImgInfo"), log, "读取指定烧录位信息完毕");

@@ -1739,8 +1739,17 @@ namespace TALDAREN.Writer
             StringBuilder log = new StringBuilder();
             DelegateSet.DelegateCollection.OnUpdateProgressBar(progBarValue);
             // Options are reread from the controls before any command is built, since the commands
-            // read Global.ConfigurationPara.
-            UpdateConfigurationParam();
+            // read Global.ConfigurationPara. A value that does not convert (an empty count) is
+            // logged in red and nothing is written; thrown on this thread it would end the program.
+            try
+            {
+                UpdateConfigurationParam();
+            }
+            catch (Exception ex)
+            {
+                LogAppend(ex.Message, Color.Red);
+                return;
+            }
             // 擦除烧录位命令
             if (!ExecuteCommand(TALDARENCommandType.EMPTYIMAGE, log, 4, ref progBarValue))
             {
