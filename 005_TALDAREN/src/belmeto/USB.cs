@@ -146,11 +146,11 @@ namespace belmeto
             outputReport[0] = 0;
             for (int j = 1; j < capabilities.OutputReportByteLength; j++)
             {
+                i = j - 1;
                 if (i >= Global.MAX_OUTPUT_DATA_LEN)
                 {
                     break;
                 }
-                i = j - 1;
                 outputReport[j] = outputReportData[i];
             }
             Winapi.WriteFile((IntPtr)devHandle, outputReport, (uint)capabilities.OutputReportByteLength, ref byteswritten, IntPtr.Zero);
